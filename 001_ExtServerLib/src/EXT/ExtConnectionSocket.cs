@@ -1,0 +1,7 @@
+using System.Net.Sockets;
+
+
+namespace ExtServerLib
+{
+    public delegate void ExtTcpConnectedEventHandler(ExtTcpConnectedEventArgs e);
+}

@@ -1,0 +1,3 @@
+namespace ExtServerLib {
+  public class Class1 { }
+}

@@ -1,0 +1,7 @@
+namespace ExtServerLib.Log
+{
+    public interface IServerCommLog
+    {
+        int mOutputLog(LogingSpace OutputSpace ,string strOutputText);
+    }
+}

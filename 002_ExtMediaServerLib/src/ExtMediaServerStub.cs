@@ -1,0 +1,9 @@
+namespace ExtMediaServerLib
+{
+    public class ExtMediaServerStub
+    {
+        public ExtMediaServerStub()
+        {
+        }
+    }
+}

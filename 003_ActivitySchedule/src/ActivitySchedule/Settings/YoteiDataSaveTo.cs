@@ -1,0 +1,8 @@
+namespace ActivitySchedule.Settings
+{
+    enum YoteiDataSaveTo
+    {
+        CsvFile,
+        Server,
+    }
+}

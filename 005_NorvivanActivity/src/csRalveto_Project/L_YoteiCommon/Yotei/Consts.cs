@@ -1,0 +1,11 @@
+using System.Windows.Forms;
+
+namespace ActivitySchedule.Yotei
+{
+    public enum NamaePlateSide
+    {
+        SideA,
+        SideB,
+    }
+
+}
