@@ -10,6 +10,11 @@ namespace ExtServerLib.Tools
             ERR = 1,
             WARN = 2,
             COMM = 3,
+            // ExtMediaServerLibの出力区分
+            Error,
+            Line,
+            Detail,
+            iExtMediaMediaServerLib,
         }
 
         public static void mWriteComment(enSpace WriteSpace ,string str)

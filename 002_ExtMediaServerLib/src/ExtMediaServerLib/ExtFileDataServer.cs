@@ -6,8 +6,6 @@ using ExtServerLib.Log;
 
 namespace ExtMediaServerLib
 {
-    public delegate void ExtMediaClientConnectedEventHandler(ExtMediaClientConnectedEventArgs e);
-
     public class ExtFileDataServer : IDisposable
     {
         /// <summary>

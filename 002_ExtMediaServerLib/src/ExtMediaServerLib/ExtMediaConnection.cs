@@ -261,8 +261,8 @@ namespace ExtMediaServerLib
             ExtConnectionStatus connectionStatus = MediaDataTransport.GetConnectionStatus();
             switch (connectionStatus)
             {
-                case ExtConnectionStatus.RequestConnecting:
-                case ExtConnectionStatus.Connecting:
+                case ExtConnectionStatus.ReadyToSetSendingData:
+                case ExtConnectionStatus.ReadyToSendData:
                     // 接続完了
                     phase = Phase.Connected;
                     return true;
@@ -453,7 +453,7 @@ namespace ExtMediaServerLib
             {
                 for (int i = 0; i < receivedMessage.Length; i++)
                 {
-                    if (receivedMessage[i].Kind == ExtMessageKind.String)
+                    if (receivedMessage[i].Kind == ExtMessageKind.TextMessage)
                     {
                         // ExtMediaClientはStringメッセージしか送出しない
                         // CSVTextデータであることが望ましいが、拡張性を考慮してCSVである保証はやめる
@@ -490,10 +490,10 @@ namespace ExtMediaServerLib
 
             switch(status)
             {
-                case ExtConnectionStatus.ErrorDisconnect:
+                case ExtConnectionStatus.Error:
                     Debug.mWriteComment(Debug.enSpace.Error, "ExtMediaConnection.IsRequiredDisconnect 通信エラーにより切断要求");
                     return true;
-                case ExtConnectionStatus.Disconnected:
+                case ExtConnectionStatus.ConnectionEnded:
                     return true;
                 default:
                     break;
