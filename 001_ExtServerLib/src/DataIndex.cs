@@ -5,7 +5,7 @@ namespace ExtServerLib.Tools
     /// <summary>
     /// リストとツリーの両構造体参照で使うハンドル
     /// </summary>
-    internal class DataIndex : IDisposable
+    public class DataIndex : IDisposable
     {
         #region メンバ変数定義
         // プロパティ

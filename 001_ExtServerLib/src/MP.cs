@@ -3,7 +3,7 @@ using System.Text;
 
 namespace ExtServerLib.Tools
 {
-    internal class MP
+    public class MP
     {
         #region MP指定で関数プログラミングする時に利用する静的メソッド群
         /// <summary>
@@ -38,6 +38,56 @@ namespace ExtServerLib.Tools
             }
             Debug.mWriteComment(Debug.enSpace.COMM, "MP.strGetDataHashMD5HexString Generated MD5 hash = " + strCal);
             return strCal;
+        }
+        /// <summary>
+        /// ストリームのMD5ハッシュ値を生成する（現在位置から末尾まで）
+        /// </summary>
+        /// <param name="InStream">ハッシュ値を生成するストリーム</param>
+        /// <returns>HEX大文字の32文字文字列</returns>
+        public static String mGetStreamHashMD5HexString(System.IO.Stream InStream)
+        {
+            if (InStream == null)
+            {
+                return "";
+            }
+            System.IO.MemoryStream msData = new System.IO.MemoryStream();
+            InStream.CopyTo(msData);
+            return mGetDataHashMD5HexString(msData.ToArray());
+        }
+        /// <summary>
+        /// ファイルが存在するかを返す
+        /// </summary>
+        public static bool mGetIsFileExists(string strFilePath)
+        {
+            return System.IO.File.Exists(strFilePath);
+        }
+        /// <summary>
+        /// パスの種類を返す
+        /// </summary>
+        /// <returns>0:使用できないパス 1:ローカルドライブ 2:ネットワークドライブ 4:UNCパス</returns>
+        public static int mGetNetworkDriveStatus(string strPath)
+        {
+            if (String.IsNullOrEmpty(strPath))
+            {
+                return 0;
+            }
+            if (strPath.StartsWith(@"\\"))
+            {
+                return 4;
+            }
+            try
+            {
+                if (System.IO.Path.IsPathRooted(strPath) == false)
+                {
+                    return 0;
+                }
+                System.IO.DriveInfo Drive = new System.IO.DriveInfo(System.IO.Path.GetPathRoot(strPath));
+                return (Drive.DriveType == System.IO.DriveType.Network) ? 2 : 1;
+            }
+            catch (Exception)
+            {
+                return 0;
+            }
         }
         /// <summary>
         /// 暗号論的疑似乱数文字列を生成する

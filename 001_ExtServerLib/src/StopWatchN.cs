@@ -1,6 +1,6 @@
 namespace ExtServerLib.Tools
 {
-    internal class StopWatchN
+    public class StopWatchN
     {
         #region メンバ変数定義
         System.Diagnostics.Stopwatch sw;

@@ -2,7 +2,7 @@ using System;
 
 namespace ExtServerLib.Tools
 {
-    internal class DataStructure : IDisposable
+    public class DataStructure : IDisposable
     {
         public enum SortOrder
         {

@@ -8,7 +8,7 @@ namespace ExtServerLib.Tools
     // インターフェイスクラス
     // ////////////////////////////////////////////////// 
     //
-    internal interface IDataNode : IDisposable
+    public interface IDataNode : IDisposable
     {
         int mCompareIndex(IDataNode CompareTo);
         void mCopyData(IDataNode Original);

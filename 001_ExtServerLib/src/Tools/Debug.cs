@@ -15,6 +15,26 @@ namespace ExtServerLib.Tools
             Line,
             Detail,
             iExtMediaMediaServerLib,
+            // アプリケーションの出力区分
+            Settings,
+            File,
+            child,
+            parent,
+            SpaceError,
+            SpaceInformation,
+            SpaceFatal,
+            This,
+            Warning,
+            enLocal,
+            App,
+            Debug,
+            Caution,
+            Minor,
+            NonFatal,
+            ActivityScheduleServer,
+            e_Extra,
+            e_Information,
+            e_ResultNG,
         }
 
         public static void mWriteComment(enSpace WriteSpace ,string str)

@@ -141,7 +141,7 @@ namespace ActivityScheduleServer
 
 		private int _mCheckCsvPathAndShowMessage()
 		{
-			int iStatus = Lorrabex.Tools.MP.mGetNetworkDriveStatus(this.lbCsvSavePath.Text);
+			int iStatus = ExtServerLib.Tools.MP.mGetNetworkDriveStatus(this.lbCsvSavePath.Text);
 			if (iStatus == 4 || iStatus == 1)
 			{
 				this.lbCsvSavePathMessage.Text = "";
@@ -158,7 +158,7 @@ namespace ActivityScheduleServer
 			// ちゃんとした管理者さんか？
 			if (yfcInControl == null)
 			{
-				Lorrabex.Tools.Debug.mWriteComment(Lorrabex.Tools.Debug.enSpace.ActivityScheduleServer, "W_Settings.mPrepare yfcInControl is null.");
+				ExtServerLib.Tools.Debug.mWriteComment(ExtServerLib.Tools.Debug.enSpace.ActivityScheduleServer, "W_Settings.mPrepare yfcInControl is null.");
 				return (int)ExtLib.enErrorCode.enECParameterError;
 			}
 			// 管理者さんを記憶
@@ -173,7 +173,7 @@ namespace ActivityScheduleServer
 			// パラメータチェック
 			if (Params == null)
 			{
-				Lorrabex.Tools.Debug.mWriteComment(Lorrabex.Tools.Debug.enSpace.ActivityScheduleServer, "W_Settings.mSetSettingParam Params is null.");
+				ExtServerLib.Tools.Debug.mWriteComment(ExtServerLib.Tools.Debug.enSpace.ActivityScheduleServer, "W_Settings.mSetSettingParam Params is null.");
 				return (int)ExtLib.enErrorCode.enECParameterError;
 			}
 			// レルム名を記憶（新規にユーザーを追加するときに使う）
@@ -293,7 +293,7 @@ namespace ActivityScheduleServer
 			// パラメータチェック
 			if (OutParams == null)
 			{
-				Lorrabex.Tools.Debug.mWriteComment(Lorrabex.Tools.Debug.enSpace.ActivityScheduleServer, "W_Settings.mGetNewSettingParam OutParams is null.");
+				ExtServerLib.Tools.Debug.mWriteComment(ExtServerLib.Tools.Debug.enSpace.ActivityScheduleServer, "W_Settings.mGetNewSettingParam OutParams is null.");
 				return (int)ExtLib.enErrorCode.enECParameterError;
 			}
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 
 using Lorrabex.Tools;
+using ExtServerLib.Tools;
 
 using ActivitySchedule.Yotei;
 
@@ -149,7 +150,7 @@ namespace ActivityScheduleServer
 
             TextDataRecords tdrsRecords = new TextDataRecords();
 
-            Int32 iResult = TextDataRecordTools.mGetTextDataRecordFromCSVText(strInCsv, tdrsRecords);
+            Int32 iResult = TextDataRecordTools.mGetTextDataRecordFromCSVText2(strInCsv, tdrsRecords);
             if (iResult != Resources.RETURN_SUCCESS)
             {
                 Debug.mWriteComment(Debug.enSpace.e_ResultNG,

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using static Lorrabex.Tools.Debug;
+using static ExtServerLib.Tools.Debug;
 
 namespace ActivitySchedule
 {
@@ -534,7 +534,7 @@ namespace ActivitySchedule
         {
             strTemplateFilePath = strInTemplateFilePath;
 
-            if (Lorrabex.Tools.MP.mGetIsFileExists(strInTemplateFilePath) == true)
+            if (ExtServerLib.Tools.MP.mGetIsFileExists(strInTemplateFilePath) == true)
             {
                 int iResult = ydlYoteiTemplate.mLoadFromFile(strInTemplateFilePath);
                 if (iResult != 0)

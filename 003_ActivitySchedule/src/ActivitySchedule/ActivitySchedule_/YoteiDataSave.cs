@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using Lorrabex.Tools;
+using ExtServerLib.Tools;
 using ActivitySchedule.Yotei;
 
 namespace ActivitySchedule.Yotei
@@ -150,7 +151,7 @@ namespace ActivitySchedule.Yotei
 
 			// 文字列からレコードを生成する。
 			TextDataRecords _tdrRecordsRead = new TextDataRecords();
-			if (TextDataRecordTools.mGetTextDataRecordFromCSVText(_strTextData, _tdrRecordsRead) != 0)
+			if (TextDataRecordTools.mGetTextDataRecordFromCSVText2(_strTextData, _tdrRecordsRead) != 0)
 			{
 				Debug.mWriteComment(Debug.enSpace.Error, "YoteiDataTargetFromCsvFile._mLoadCsvFile Record Creating error.");
 				strOutMessage = "ファイル読み込み失敗 (CSV形式のファイルが正しくありません)";

@@ -1,4 +1,5 @@
 using Lorrabex.Tools;
+using ExtServerLib.Tools;
 using Lorrabex.Tools.XMLToolsAdv;
 using System;
 using System.Xml;

@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.IO;
 using System.Text;
-using Lorrabex;
+using ExtServerLib.Tools;
 using Lorrabex.Tools;
 using Lorrabex.ExtClient;
 using Lorrabex.ExtMediaTools;
@@ -72,7 +72,7 @@ namespace ActivitySchedule.Yotei
         private volatile MemoryResourceManager mrYoteiDataHdrLock;
 
         //  タイムアウト計測
-        private StopWatch swReceiveTimeout;
+        private StopWatchN swReceiveTimeout;
 
         //  通信状態
         private volatile bool bConnectionStarted;
@@ -199,7 +199,7 @@ namespace ActivitySchedule.Yotei
 
 
         private int _mExe_StartConnect(ref ExtClientControl clControl, ref CommunicationState csState, ref ExtFileDataAssembler fdAssembler,
-            StopWatch swTimeoutTimer, ref bool bIsBusy)
+            StopWatchN swTimeoutTimer, ref bool bIsBusy)
         {
             if (bConnectionEndRequired)
             {
@@ -248,7 +248,7 @@ namespace ActivitySchedule.Yotei
 
 
         private int _mExe_WaitConnectionStart(ExtClientControl clControl, ref CommunicationState csState,
-            StopWatch swTimeoutTimer, ref bool bIsBusy)
+            StopWatchN swTimeoutTimer, ref bool bIsBusy)
         {
             if (swTimeoutTimer.mGetTime() > iTIMEOUT_WAIT_CONNECTION_START)
             {
@@ -285,7 +285,7 @@ namespace ActivitySchedule.Yotei
 
 
         private int _mExe_GetMediaParameter(ExtClientControl clControl, ref CommunicationState csState,
-            StopWatch swTimeoutTimer, ref bool bIsBusy)
+            StopWatchN swTimeoutTimer, ref bool bIsBusy)
         {
             string[] strarrMediaName = null;
             if (clControl.mGetMediaParams(ref strarrMediaName) != 0)
@@ -560,7 +560,7 @@ namespace ActivitySchedule.Yotei
                     Debug.mWriteComment(Debug.enSpace.SpaceInformation, @"CLIENT RECEIVED MEDIA : " + strCSVData);
 
                     TextDataRecords ydrReceiveData = new TextDataRecords();
-                    TextDataRecordTools.mGetTextDataRecordFromCSVText(strCSVData, ydrReceiveData);
+                    TextDataRecordTools.mGetTextDataRecordFromCSVText2(strCSVData, ydrReceiveData);
 
                     YoteiData ydOut = new YoteiData();
                     int iYoteiDataNo = 0;
@@ -710,7 +710,7 @@ namespace ActivitySchedule.Yotei
 
 
         private int _mExe_Playing(ExtClientControl clControl, ref CommunicationState csState, ExtFileDataAssembler fdAssembler,
-            StopWatch swTimeoutTimer, ref bool bIsBusy)
+            StopWatchN swTimeoutTimer, ref bool bIsBusy)
         {
             if (bConnectionEndRequired)
             {
@@ -770,7 +770,7 @@ namespace ActivitySchedule.Yotei
 
 
         private int _mExe_RequireConnectionEnd(ExtClientControl clControl, ref CommunicationState csState,
-            StopWatch swTimeoutTimer, ref bool bIsBusy)
+            StopWatchN swTimeoutTimer, ref bool bIsBusy)
         {
             clControl.mRequireEndConnect();
             swTimeoutTimer.mStart();
@@ -782,7 +782,7 @@ namespace ActivitySchedule.Yotei
 
 
         private int _mExe_WaitConnectionEnd(ExtClientControl clControl, ref CommunicationState csState,
-            StopWatch swTimeoutTimer, ref bool bIsBusy)
+            StopWatchN swTimeoutTimer, ref bool bIsBusy)
         {
             if (swTimeoutTimer.mGetTime() > iTIMEOUT_WAIT_CONNECTION_END)
             {
@@ -812,7 +812,7 @@ namespace ActivitySchedule.Yotei
 
 
         private int _mExe_EndConnect(ExtClientControl clControl, ref CommunicationState csState,
-            StopWatch swTimeoutTimer, ref bool bIsBusy)
+            StopWatchN swTimeoutTimer, ref bool bIsBusy)
         {
             _mOutputLog(LogingSpace.SpaceInformation, @"接続を終了します");
 
@@ -830,7 +830,7 @@ namespace ActivitySchedule.Yotei
 
 
         private int _mExe_CannotConnect(ExtClientControl clControl, ref CommunicationState csState,
-            StopWatch swTimeoutTimer, ref bool bIsBusy)
+            StopWatchN swTimeoutTimer, ref bool bIsBusy)
         {
             if (clControl != null)
             {
@@ -847,7 +847,7 @@ namespace ActivitySchedule.Yotei
 
 
         private int _mExe_WaitRestart(ref CommunicationState csState,
-            StopWatch swTimeoutTimer, ref bool bIsBusy)
+            StopWatchN swTimeoutTimer, ref bool bIsBusy)
         {
             if (bConnectionEndRequired)
             {
@@ -873,7 +873,7 @@ namespace ActivitySchedule.Yotei
 
 
         private int _mDataReceiveProcess(ref ExtClientControl clControl, ref CommunicationState csState, ref ExtFileDataAssembler fdAssembler,
-            StopWatch swTimeoutTimer, ref bool bIsBusy)
+            StopWatchN swTimeoutTimer, ref bool bIsBusy)
         {
             switch (csState)
             {
@@ -932,7 +932,7 @@ namespace ActivitySchedule.Yotei
         {
             //  通信状態
             CommunicationState csState = CommunicationState.PrepareToStart;
-            StopWatch swTimeoutTimer = new StopWatch();
+            StopWatchN swTimeoutTimer = new StopWatchN();
 
             //  クライアントコントロールの確保
             ExtClientControl clControl = null;
@@ -994,7 +994,7 @@ namespace ActivitySchedule.Yotei
             bConnectionEndRequired = true;
 
             //  剥がれるまで待機
-            StopWatch swEndConnectTimer = new StopWatch();
+            StopWatchN swEndConnectTimer = new StopWatchN();
             swEndConnectTimer.mStart();
             while (true)
             {
@@ -1059,7 +1059,7 @@ namespace ActivitySchedule.Yotei
             mrYoteiDataHdrLock = new MemoryResourceManager(1);
 
             //  タイムアウト計測
-            swReceiveTimeout = new StopWatch();
+            swReceiveTimeout = new StopWatchN();
 
             //  通信スレッド
             threadDataReceiveThread = null;
@@ -1167,7 +1167,7 @@ namespace ActivitySchedule.Yotei
 
                 bServerSetYoteiDataOrNot = bSetOrNot;
 
-                strSendDataNo = MP.mGetRandomString("SendNo:", false);
+                strSendDataNo = MP.mGetRandomStringForCrypto("SendNo:", 16);
             }
             return 0;
         }

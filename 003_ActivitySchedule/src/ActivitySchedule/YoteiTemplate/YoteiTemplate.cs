@@ -1,4 +1,4 @@
-using Lorrabex;
+using ExtServerLib.Tools;
 using Lorrabex.Tools;
 using Lorrabex.Tools.XMLToolsAdv;
 using System;

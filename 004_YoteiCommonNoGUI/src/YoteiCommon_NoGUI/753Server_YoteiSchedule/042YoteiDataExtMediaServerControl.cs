@@ -2,6 +2,7 @@ using System;
 
 
 using Lorrabex.Tools;
+using ExtServerLib.Tools;
 using ExtServerLib.Log;
 using ExtMediaServerLib;
 
@@ -9,7 +10,7 @@ using ExtServerLib;
 
 namespace ActivityScheduleServer
 {
-    using enSpace = Lorrabex.Tools.Debug.enSpace;
+    using enSpace = ExtServerLib.Tools.Debug.enSpace;
     using LogingSpace = ExtServerLib.Log.LogingSpace;
 
     class YoteiDataExtMediaServerControl : IDisposable , IServerCommLog

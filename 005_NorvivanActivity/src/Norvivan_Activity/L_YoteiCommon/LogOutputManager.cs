@@ -3,7 +3,7 @@ using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Lorrabex;
+using ExtServerLib.Tools;
 using Lorrabex.Tools;
 using System.IO;
 
@@ -28,8 +28,8 @@ namespace ActivitySchedule
         private RichTextBox rtbLogTextBox;
 
         // Log Buffer
-        private Lorrabex.DataStructure LogBuffer;
-        private Lorrabex.MemoryResourceManager mrLogMan;
+        private ExtServerLib.Tools.DataStructure LogBuffer;
+        private ExtServerLib.Tools.MemoryResourceManager mrLogMan;
 
         // コンストラクタ
         public LogOutputManager(RichTextBox InTextBox)

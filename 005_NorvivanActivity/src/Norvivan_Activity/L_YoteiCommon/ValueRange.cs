@@ -4,6 +4,7 @@ using System.Windows.Forms;
 
 
 using Lorrabex.Tools;
+using ExtServerLib.Tools;
 using Lorrabex.Tools.XMLToolsAdv;
 using System.Xml;
 

@@ -3,6 +3,7 @@ using System;
 using ActivitySchedule;
 
 using Lorrabex.Tools;
+using ExtServerLib.Tools;
 using Lorrabex.Tools.XMLToolsAdv;
 
 namespace ActivitySchedule.Yotei

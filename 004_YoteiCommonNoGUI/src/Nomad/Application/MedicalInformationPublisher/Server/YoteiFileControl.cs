@@ -3,6 +3,7 @@ using System.Text;
 using System.IO;
 using System.Threading;
 using Lorrabex.Tools;
+using ExtServerLib.Tools;
 using ActivitySchedule.Yotei;
 
 
@@ -26,8 +27,8 @@ namespace ActivityScheduleServer
 		private bool bForceFinishFlag;
 
 		private Thread threadSaveThread;
-		private Lorrabex.MemoryResourceManager mrFileSaveLock;
-		private Lorrabex.MemoryResourceManager mrDataLock;
+		private ExtServerLib.Tools.MemoryResourceManager mrFileSaveLock;
+		private ExtServerLib.Tools.MemoryResourceManager mrDataLock;
 		private ILogingTool Log;
 		private bool bDisposed;
 		//
@@ -46,8 +47,8 @@ namespace ActivityScheduleServer
 			bPausedSaveLoop = false;
 			bForceFinishFlag = false;
 			threadSaveThread = null;
-			mrFileSaveLock = new Lorrabex.MemoryResourceManager(1);
-			mrDataLock = new Lorrabex.MemoryResourceManager(1);
+			mrFileSaveLock = new ExtServerLib.Tools.MemoryResourceManager(1);
+			mrDataLock = new ExtServerLib.Tools.MemoryResourceManager(1);
 			Log = null;
 		}
 
@@ -90,7 +91,7 @@ namespace ActivityScheduleServer
 		private static YoteiData[] _mCsvToYoteiDataList(string strCsvData, int iYoteiDataNum, ref string strOutErrorMessage)
 		{
 			TextDataRecords tdrRecords = new TextDataRecords();
-			if (TextDataRecordTools.mGetTextDataRecordFromCSVText(strCsvData, tdrRecords) != 0)
+			if (TextDataRecordTools.mGetTextDataRecordFromCSVText2(strCsvData, tdrRecords) != 0)
 			{
 				Debug.mWriteComment(Debug.enSpace.App, "YoteiFileControl._mCsvToYoteiDataList mGetTextDataRecordFromCSVText Error.");
 				strOutErrorMessage = "予定データCSVファイルの読み込みに失敗-> CSVデータの構成に失敗";
@@ -424,7 +425,7 @@ namespace ActivityScheduleServer
 			bool bIsCreateMD5File = false;
 			YoteiData[] ydYoteiList = null;
 
-			using (new Lorrabex.MemoryResourceAutoLock(mrDataLock))
+			using (new ExtServerLib.Tools.MemoryResourceAutoLock(mrDataLock))
 			{
 				// 保存対象のデータをローカル変数に移す
 				if (bRequiredSaving)
@@ -457,7 +458,7 @@ namespace ActivityScheduleServer
 			}
 
 			//
-			using (new Lorrabex.MemoryResourceAutoLock(mrFileSaveLock))
+			using (new ExtServerLib.Tools.MemoryResourceAutoLock(mrFileSaveLock))
 			{
 				string strErrorMessage = "";
 				FileStream fsFileStream = null;
@@ -579,7 +580,7 @@ namespace ActivityScheduleServer
 
 		public int mSetCreateMD5File(bool bInCreateMD5File)
 		{
-			using (new Lorrabex.MemoryResourceAutoLock(mrDataLock))
+			using (new ExtServerLib.Tools.MemoryResourceAutoLock(mrDataLock))
 			{
 				bCreateMD5File = bInCreateMD5File;
 			}
@@ -598,13 +599,13 @@ namespace ActivityScheduleServer
 			this._mForceSaveFile();	//保存してたら保存できてない保存要求があったら保存を強制しろ
 
 			//
-			using (new Lorrabex.MemoryResourceAutoLock(mrFileSaveLock))
+			using (new ExtServerLib.Tools.MemoryResourceAutoLock(mrFileSaveLock))
 			{
 				string strErrorMessage = "";
 				//
 				bInitialized = false;
 				//
-				using (new Lorrabex.MemoryResourceAutoLock(mrDataLock))
+				using (new ExtServerLib.Tools.MemoryResourceAutoLock(mrDataLock))
 				{
 					bCreateMD5File = bInCreateMD5File;
 					strYoteiCsvFile = strInYoteiCsvFile;
@@ -645,7 +646,7 @@ namespace ActivityScheduleServer
 			this._mForceSaveFile();	//保存してたら保存できてない保存要求があったら保存を強制しろ
 
             bInitialized = false;
-			using (new Lorrabex.MemoryResourceAutoLock(mrDataLock))
+			using (new ExtServerLib.Tools.MemoryResourceAutoLock(mrDataLock))
 			{
 				bCreateMD5File = bInCreateMD5File;
 				strYoteiCsvFile = strInYoteiCsvFile;
@@ -697,7 +698,7 @@ namespace ActivityScheduleServer
 				return 2;
 			}
 			//
-			using (new Lorrabex.MemoryResourceAutoLock(mrDataLock))
+			using (new ExtServerLib.Tools.MemoryResourceAutoLock(mrDataLock))
 			{
 				ydOutCurrentYotei = new YoteiData(ydYoteiDataList[iYoteiNo - 1]);
 				if (bReadOnly == false)
