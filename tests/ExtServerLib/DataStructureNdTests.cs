@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using ExtServerLib.Tools;
 using Xunit;
 
-namespace Tests.ExtServerLib
+namespace Tests.ServerLib
 {
     public class DataStructureNdTests
     {

@@ -9,7 +9,7 @@ using ExtServerLib.Log;
 using ExtServerLib.Tools;
 using Xunit;
 
-namespace Tests.ExtServerLib
+namespace Tests.ServerLib
 {
     public class ExtFileDataServerTests : IServerCommLog
     {
