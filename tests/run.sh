@@ -6,6 +6,8 @@ cd "$(dirname "$0")/.."
 dotnet build ActivitySchedule.sln -c Release -nologo -v q || exit 1
 packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
 runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+# 設定・ログ・CSVはテスト用のフォルダに置く
+export XDG_DATA_HOME="$(mktemp -d)/share"
 result=tests/bin/result.xml
 rm -f "$result"
 xvfb-run -a mono "$runner" tests/bin/Release/net48/Tests.dll -noappdomain -parallel none -xml "$result" "$@"

@@ -198,23 +198,23 @@ namespace ActivityScheduleServer
 			MediaServerSettingParam cServerSettingParam = Params.mGetServerSettingParam();
 
 			// サーバーの使用状態を画面に表示
-			ExtMediaServerLib.MediaServerMode enMediaServerMode = ExtMediaServerLib.MediaServerMode.Off;
+			MediaServerMode enMediaServerMode = MediaServerMode.Off;
 			string strAddress = "";
 			int iPort = -1;
 			// サーバーの設定を取得
 			cServerSettingParam.mGetServerParams(ref enMediaServerMode, ref strAddress, ref iPort);
 			// サーバーの起動状態を取得
-			if (enMediaServerMode == ExtMediaServerLib.MediaServerMode.Off)
+			if (enMediaServerMode == MediaServerMode.Off)
 			{
 				// サーバー停止を表示
 				this.rbServerOff.Checked = true;
 			}
-			else if (enMediaServerMode == ExtMediaServerLib.MediaServerMode.LocalMode)
+			else if (enMediaServerMode == MediaServerMode.LocalMode)
 			{
 				// ローカルモードを表示
 				this.rbServerSendLocal.Checked = true;
 			}
-			else if (enMediaServerMode == ExtMediaServerLib.MediaServerMode.NetworkMode)
+			else if (enMediaServerMode == MediaServerMode.NetworkMode)
 			{
 				// ネットワークモードを表示
 				this.rbServerSendNetwork.Checked = true;
@@ -312,18 +312,18 @@ namespace ActivityScheduleServer
 
 			// サーバー設定
 			MediaServerSettingParam cServerSettingParam = new MediaServerSettingParam();
-			ExtMediaServerLib.MediaServerMode enMediaServerMode = ExtMediaServerLib.MediaServerMode.Off;
+			MediaServerMode enMediaServerMode = MediaServerMode.Off;
 			if (this.rbServerOff.Checked)
 			{
-				enMediaServerMode = ExtMediaServerLib.MediaServerMode.Off;
+				enMediaServerMode = MediaServerMode.Off;
 			}
 			else if (this.rbServerSendLocal.Checked)
 			{
-				enMediaServerMode = ExtMediaServerLib.MediaServerMode.LocalMode;
+				enMediaServerMode = MediaServerMode.LocalMode;
 			}
 			else if (this.rbServerSendNetwork.Checked)
 			{
-				enMediaServerMode = ExtMediaServerLib.MediaServerMode.NetworkMode;
+				enMediaServerMode = MediaServerMode.NetworkMode;
 			}
 			int iPort = -1;
 			if(!int.TryParse(this.tbServerPort.Text, out iPort))

@@ -48,7 +48,7 @@ namespace ActivityScheduleServer
         /// <summary>
         /// 予定ファイル管理クラスのインスタンス
         /// </summary>
-        private YoteiFileControl2 yfcYoteiFileControl;
+        private YoteiFileControl yfcYoteiFileControl;
 
         /// <summary>
         /// 接続プールクラスのインスタンス
@@ -650,7 +650,7 @@ namespace ActivityScheduleServer
         /// <param name="fdscInConnectionPool">接続プールクラスのインスタンス</param>
         /// <param name="InLog">ロギングクラスのインスタンス</param>
         /// <returns>処理に成功したかどうか</returns>
-        public Int32 mPrepare(Int32 iInIndex, YoteiFileControl2 yfcInControl, FileDataSendConnectionPool fdscInConnectionPool, ILogingTool InLog)
+        public Int32 mPrepare(Int32 iInIndex, YoteiFileControl yfcInControl, FileDataSendConnectionPool fdscInConnectionPool, ILogingTool InLog)
         {
             if (iInIndex < Resources.YOTEI_INDEX_MINIMUM_VALUE)
             {

@@ -313,7 +313,7 @@ namespace Lorrabex.ExtClient
                         }
                     }
                 }
-                else if (bRequireEnd)
+                else if (bRequireEnd && phase != Phase.WaitShutdownResponse)
                 {
                     // 接続前に終了を要求された
                     iStatus = iSTATUS_DISCONNECT_FOR_ENDING;

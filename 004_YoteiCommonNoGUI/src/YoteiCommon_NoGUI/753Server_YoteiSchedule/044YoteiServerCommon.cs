@@ -26,3 +26,12 @@ namespace ActivityScheduleServer
         NetworkMode,
     }
 }
+
+namespace ActivityScheduleServer.ExtLib
+{
+    // エラーコード
+    enum enErrorCode
+    {
+        enECParameterError = 128,   // 引数エラー
+    }
+}

@@ -9,7 +9,7 @@ using ActivitySchedule.Yotei;
 
 namespace ActivityScheduleServer
 {
-	internal class YoteiFileControl : IYoteiFileControl, IDisposable
+	internal class YoteiFileControl : IYoteiFileControl, IYoteiFileControl2, IDisposable
 	{
 		///------------------------------------------------------
 		///<summary>保存試行回数</summary>
@@ -656,6 +656,19 @@ namespace ActivityScheduleServer
 			//
 			bInitialized = true;
 			return 0;
+		}
+
+		// DBオープン：データベースCSVがあれば読み込み、以降はリアルタイムCSVへ保存する
+		public int mLoadYoteiData(string strInYoteiDatabaseCsvFile, string strInYoteiRealtimeCsvFile, bool bInCreateMD5File)
+		{
+			if (MP.mGetIsFileExists(strInYoteiDatabaseCsvFile))
+			{
+				if (mInitialize_LoadFile(strInYoteiDatabaseCsvFile, bInCreateMD5File) != 0)
+				{
+					return 1;
+				}
+			}
+			return mInitialize_SaveFile(strInYoteiRealtimeCsvFile, bInCreateMD5File);
 		}
 
 		public int mCheckStatus()
