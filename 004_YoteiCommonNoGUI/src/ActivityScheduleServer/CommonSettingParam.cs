@@ -162,7 +162,7 @@ namespace ActivityScheduleServer
 				}
 				else if (strParamName == XmlId.ServerName)
 				{
-					MediaServerMode msMode = (MediaServerMode)XMLRead.mGetXMLAttValue(Elem, XmlId.server_mode, (int)MediaServerMode.LocalMode);
+					MediaServerMode msMode = (MediaServerMode)XMLRead.mGetXMLAttValue(Elem, XmlId.server_mode, (int)MediaServerMode.NetworkMode);
 					string strAddress = XMLRead.mGetXMLAttValue(Elem, XmlId.server_address, "");
 					int iPort = XMLRead.mGetXMLAttValue(Elem, XmlId.server_port, MediaServerSettingParam.iDEFAULT_SERVER_PORT);
 					ServerSettingParam.mSetServerParams(msMode, strAddress, iPort);
@@ -194,8 +194,9 @@ namespace ActivityScheduleServer
 
 		public MediaServerSettingParam()
 		{
-			msServerMode = MediaServerMode.LocalMode;
-			strServerAddress = "";
+			// 設定画面はローカルモードを表示しないので、既定はこのPCのアドレスでのネットワークモード
+			msServerMode = MediaServerMode.NetworkMode;
+			strServerAddress = "127.0.0.1";
 			iServerPort = iDEFAULT_SERVER_PORT;
 			strarrAuthUserNames = new string[0];
 			strarrAuthHashes = new string[0];

@@ -1,0 +1,118 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using ActivitySchedule.Yotei;
+using ActivityScheduleServer;
+using ExtServerLib;
+using Lorrabex.Tools;
+using Xunit;
+
+namespace Tests.Server
+{
+    public class SettingsTests
+    {
+        private class NullLog : ILogingTool
+        {
+            public int mOutputLog(LogingSpace OutputSpace, string strOutputText) { return 0; }
+        }
+
+        [Fact]
+        public void SettingsDialog_KeepsValues_EditsUsers_AndSettingsFileRoundTrips()
+        {
+            var settings = new CommonSettingParam();
+            settings.mSetAutoStart(true, 10);
+            settings.mSetShowMessageOnStart(true);
+            settings.mSetCreateMD5HashFile(true);
+            settings.mSetCsvPath("/tmp/yotei/a.csv");
+            var server = new MediaServerSettingParam();
+            server.mSetServerParams(MediaServerMode.NetworkMode, "127.0.0.2", 8000);
+            server.mSetAuthParams(3, new[] { "a", "b", "c" }, new[] { "ha", "hb", "hc" });
+            settings.mSetServerSettingParam(server);
+
+            using (var dialog = new W_Settings())
+            {
+                Assert.Equal(128, dialog.mPrepare(null));
+                Assert.Equal(0, dialog.mPrepare(new YoteiFileControl()));
+                Assert.Equal(0, dialog.mSetSettingParam(settings, W_Main.strREALM));
+
+                var users = ServerTests.mGetField<ListBox>(dialog, "lbxServerUsers");
+                users.SelectedIndex = 2;
+                ServerTests.mInvoke(dialog, "btServerCredUp_Click", null, EventArgs.Empty);      // a c b
+                users.SelectedIndex = 0;
+                ServerTests.mInvoke(dialog, "btServerCredDown_Click", null, EventArgs.Empty);    // c a b
+                users.SelectedIndex = 2;
+                ServerTests.mInvoke(dialog, "btServerCredRemove_Click", null, EventArgs.Empty);  // c a
+                ServerTests.mInvoke(dialog, "btServerDefaultPort_Click", null, EventArgs.Empty);
+
+                var result = new CommonSettingParam();
+                Assert.Equal(0, dialog.mGetNewSettingParam(result));
+                W_Main.mSaveSettings(result);
+            }
+
+            CommonSettingParam loaded = W_Main.mLoadSettings();
+            bool autoStart = false;
+            int hour = 0;
+            loaded.mGetAutoStart(ref autoStart, ref hour);
+            Assert.True(autoStart);
+            Assert.True(loaded.mGetShowMessageOnStart());
+            Assert.True(loaded.mGetCreateMD5HashFile());
+            Assert.Equal("/tmp/yotei/a.csv", loaded.mGetCsvFilePath());
+            MediaServerMode mode = MediaServerMode.Off;
+            string address = null;
+            int port = 0, count = 0;
+            string[] names = null, hashes = null;
+            loaded.mGetServerSettingParam().mGetServerParams(ref mode, ref address, ref port);
+            loaded.mGetServerSettingParam().mGetAuthParams(ref count, ref names, ref hashes);
+            Assert.Equal(MediaServerMode.NetworkMode, mode);
+            Assert.Equal("127.0.0.2", address);
+            Assert.Equal(7545, port);
+            Assert.Equal(new[] { "c", "a" }, names);
+            Assert.Equal(new[] { "hc", "ha" }, hashes);
+        }
+
+        [Fact]
+        public void AddServerAuthUser_GivesTheRealmHash()
+        {
+            using (var dialog = new W_AddServerAuthUser())
+            {
+                ServerTests.mGetField<TextBox>(dialog, "tbUserName").Text = "taro";
+                ServerTests.mGetField<TextBox>(dialog, "tbPassword").Text = "secret";
+                string user = null, hash = null;
+                dialog.mGetNewUser(W_Main.strREALM, ref user, ref hash);
+                Assert.Equal("taro", user);
+                Assert.Equal(ExtAuthParameter.CreateFromParameter("taro", "secret", W_Main.strREALM).A1Hash, hash);
+            }
+        }
+
+        [Fact]
+        public void FileControl_KeepsRecordsAcrossRestart_AndMd5FileFollowsTheOption()
+        {
+            string csv = ServerTests.mNewCsvPath();
+            var control = new YoteiFileControl();
+            control.mPrepare(3, new NullLog());
+            Assert.Equal(0, control.mLoadYoteiData(csv, csv, true));
+            ServerTests.mWaitFileContains(csv, "\"3\"");
+            var record = new YoteiData();
+            record.mSetNo(2);
+            record.mSetNamae("鈴木");
+            YoteiData previous = null;
+            Assert.Equal(0, control.mGetAndSetYoteiData(2, false, record, ref previous));
+            ServerTests.mWaitFileContains(csv, "鈴木");
+            Assert.True(File.Exists(csv + ".md5.txt"));
+            control.Dispose();
+
+            control = new YoteiFileControl();
+            control.mPrepare(3, new NullLog());
+            Assert.Equal(0, control.mLoadYoteiData(csv, csv, false));
+            YoteiData current = null;
+            Assert.Equal(0, control.mGetAndSetYoteiData(2, true, null, ref current));
+            Assert.Equal("鈴木", current.mGetNamae());
+            for (int i = 0; i < 40 && File.Exists(csv + ".md5.txt"); i++) Thread.Sleep(100);
+            Assert.False(File.Exists(csv + ".md5.txt"));
+            current = null;
+            Assert.Equal(1, control.mGetAndSetYoteiData(4, true, null, ref current));
+            control.Dispose();
+        }
+    }
+}
