@@ -26,7 +26,8 @@ namespace Tests.Server
 
         internal static void mInvoke(object target, string name, params object[] args)
         {
-            target.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
+            target.GetType().GetMethods(BindingFlags.NonPublic | BindingFlags.Instance)
+                .First(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(target, args);
         }
 
         // 設定ファイルを書いてから、プログラムと同じ順序で起動する

@@ -20,14 +20,14 @@ namespace ActivitySchedule
         // 予定管理ツールデータフォルダ名取得
         public static String mGetActivityScheduleAppDataFolderPath()
         {
-            return mGetLocalApplicationData() + "\\" + strActivityScheduleAppDataFolderName;
+            return System.IO.Path.Combine(mGetLocalApplicationData(), strActivityScheduleAppDataFolderName.Replace('\\', System.IO.Path.DirectorySeparatorChar));
         }
         
 
         // 予定管理ツールサーバーデータフォルダ名取得
         public static String mGetActivityScheduleServerAppDataFolderPath()
         {
-            return mGetLocalApplicationData() + "\\" + strActivityScheduleServerAppDataFolderName;
+            return System.IO.Path.Combine(mGetLocalApplicationData(), strActivityScheduleServerAppDataFolderName.Replace('\\', System.IO.Path.DirectorySeparatorChar));
         }
     }
 }
