@@ -42,8 +42,8 @@ namespace Tests.ServerLib
             return packet.ToArray();
         }
 
-        [Fact]
-        public void AcceptsClient_ReadsSourceName_AndStops()
+        // サーバーを起動して最初のパケットを送り、接続が読み取ったソース名（失敗した場合は例外）を返す
+        private Exception mSendFirstPacket(string sourceName, ref string outSource)
         {
             int port = mGetFreePort();
             var server = new ExtFileDataServer("127.0.0.1", port, 4, 50, 10000, this);
@@ -56,19 +56,24 @@ namespace Tests.ServerLib
                 using (var client = new TcpClient("127.0.0.1", port))
                 {
                     Assert.True(connected.WaitOne(5000));
-                    byte[] packet = mGetFirstPacket("\"MediaRequest\",\"1\"");
-                    Assert.Equal(46, packet.Length);
+                    byte[] packet = mGetFirstPacket(sourceName);
                     client.GetStream().Write(packet, 0, packet.Length);
-
-                    string source = null;
-                    for (int i = 0; i < 100 && !connection.GetRequiredSourceName(ref source); i++)
+                    for (int i = 0; i < 100; i++)
                     {
+                        try
+                        {
+                            if (connection.GetRequiredSourceName(ref outSource)) break;
+                        }
+                        catch (InvalidOperationException ex)
+                        {
+                            return ex;
+                        }
                         Thread.Sleep(50);
                     }
-                    Assert.Equal("1", source);
                 }
                 server.StopServer();
                 Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", port));
+                return null;
             }
             finally
             {
@@ -78,36 +83,20 @@ namespace Tests.ServerLib
         }
 
         [Fact]
+        public void AcceptsClient_ReadsSourceName_AndStops()
+        {
+            Assert.Equal(46, mGetFirstPacket("\"MediaRequest\",\"1\"").Length);
+            string source = null;
+            Assert.Null(mSendFirstPacket("\"MediaRequest\",\"1\"", ref source));
+            Assert.Equal("1", source);
+        }
+
+        [Fact]
         public void SourceNameWithAnotherUsage_IsRefused()
         {
-            int port = mGetFreePort();
-            var server = new ExtFileDataServer("127.0.0.1", port, 4, 50, 10000, this);
-            ExtMediaConnection connection = null;
-            var connected = new ManualResetEvent(false);
-            server.NewClientConnected += e => { connection = e.GetConnectionHdr(); connected.Set(); };
-            server.StartServer();
-            try
-            {
-                using (var client = new TcpClient("127.0.0.1", port))
-                {
-                    Assert.True(connected.WaitOne(5000));
-                    byte[] packet = mGetFirstPacket("\"Other\",\"1\"");
-                    client.GetStream().Write(packet, 0, packet.Length);
-                    string source = null;
-                    Exception error = null;
-                    for (int i = 0; i < 100 && error == null; i++)
-                    {
-                        try { connection.GetRequiredSourceName(ref source); } catch (InvalidOperationException ex) { error = ex; }
-                        Thread.Sleep(50);
-                    }
-                    Assert.NotNull(error);
-                }
-            }
-            finally
-            {
-                connection?.Dispose();
-                server.Dispose();
-            }
+            string source = null;
+            Assert.NotNull(mSendFirstPacket("\"Other\",\"1\"", ref source));
+            Assert.Null(source);
         }
     }
 }
