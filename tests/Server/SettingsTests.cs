@@ -71,17 +71,52 @@ namespace Tests.Server
             Assert.Equal(new[] { "hc", "ha" }, hashes);
         }
 
-        [Fact]
-        public void AddServerAuthUser_GivesTheRealmHash()
+        private static void mAnswerMessageBox()
         {
-            using (var dialog = new W_AddServerAuthUser())
+            Tests.Client.ClientTests.mAnswerDialog(form =>
             {
-                ServerTests.mGetField<TextBox>(dialog, "tbUserName").Text = "taro";
-                ServerTests.mGetField<TextBox>(dialog, "tbPassword").Text = "secret";
-                string user = null, hash = null;
-                dialog.mGetNewUser(W_Main.strREALM, ref user, ref hash);
-                Assert.Equal("taro", user);
-                Assert.Equal(ExtAuthParameter.CreateFromParameter("taro", "secret", W_Main.strREALM).A1Hash, hash);
+                if (form.GetType().Name != "MessageBoxForm") return false;
+                form.DialogResult = DialogResult.OK;
+                return true;
+            });
+        }
+
+        [Fact]
+        public void SettingsDialog_AddsUserWithRealmHash_RefusesEmptyNameAndBadPort()
+        {
+            using (var dialog = new W_Settings())
+            {
+                dialog.mSetSettingParam(new CommonSettingParam(), W_Main.strREALM);
+                dialog.Show();
+                bool refused = false;
+                Tests.Client.ClientTests.mAnswerDialog(form =>
+                {
+                    if (!(form is W_AddServerAuthUser)) return false;
+                    mAnswerMessageBox();
+                    ServerTests.mGetField<Button>(form, "btOK").PerformClick();
+                    refused = form.DialogResult != DialogResult.OK;
+                    ServerTests.mGetField<TextBox>(form, "tbUserName").Text = "taro";
+                    ServerTests.mGetField<TextBox>(form, "tbPassword").Text = "secret";
+                    ServerTests.mGetField<Button>(form, "btOK").PerformClick();
+                    return true;
+                });
+                ServerTests.mInvoke(dialog, "btServerCredAdd_Click", null, EventArgs.Empty);
+                Assert.True(refused);
+
+                var port = ServerTests.mGetField<TextBox>(dialog, "tbServerPort");
+                port.Text = "70000";
+                mAnswerMessageBox();
+                ServerTests.mInvoke(dialog, "btOK_Click", null, EventArgs.Empty);
+                Assert.Equal("7545", port.Text);
+                Assert.NotEqual(DialogResult.OK, dialog.DialogResult);
+
+                var result = new CommonSettingParam();
+                dialog.mGetNewSettingParam(result);
+                int count = 0;
+                string[] names = null, hashes = null;
+                result.mGetServerSettingParam().mGetAuthParams(ref count, ref names, ref hashes);
+                Assert.Equal(new[] { "taro" }, names);
+                Assert.Equal(ExtAuthParameter.CreateFromParameter("taro", "secret", W_Main.strREALM).A1Hash, hashes[0]);
             }
         }
 
