@@ -95,15 +95,23 @@ namespace ExtServerLib
 					Thread.Sleep(10);
 					continue;
 				}
-				TcpClient NewClient = Listener.AcceptTcpClient();
-				ExtTcpConnectedEventArgs ConnectedEventArgs = null;
-				if (ConnectionList.mCreateClient(NewClient.Client.RemoteEndPoint.ToString(), NewClient, ref ConnectedEventArgs) != 0)
+				try
 				{
-					Log?.mOutputLog(LogingSpace.WARN, "接続を受け付けられませんでした。");
-					NewClient.Close();
-					continue;
+					TcpClient NewClient = Listener.AcceptTcpClient();
+					ExtTcpConnectedEventArgs ConnectedEventArgs = null;
+					if (ConnectionList.mCreateClient(NewClient.Client.RemoteEndPoint.ToString(), NewClient, ref ConnectedEventArgs) != 0)
+					{
+						Log?.mOutputLog(LogingSpace.WARN, "接続を受け付けられませんでした。");
+						NewClient.Close();
+						continue;
+					}
+					NewClientConnected?.Invoke(ConnectedEventArgs);
 				}
-				NewClientConnected?.Invoke(ConnectedEventArgs);
+				catch (Exception Excep)
+				{
+					// 待受スレッドは止めない
+					Log?.mOutputLog(LogingSpace.WARN, "接続の受付に失敗しました。" + Excep.Message);
+				}
 			}
 		}
 	}
