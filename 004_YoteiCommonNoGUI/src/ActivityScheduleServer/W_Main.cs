@@ -46,10 +46,7 @@ namespace ActivityScheduleServer
 			if (File.Exists(mGetSettingsFilePath()))
 			{
 				XmlDocument Doc = new XmlDocument();
-				using (FileStream fsSettings = File.OpenRead(mGetSettingsFilePath()))
-				{
-					Doc.Load(fsSettings);
-				}
+				Doc.Load(mGetSettingsFilePath());
 				LoadParams.mSetFromXmlElement(Doc.DocumentElement);
 			}
 			return LoadParams;
@@ -63,10 +60,7 @@ namespace ActivityScheduleServer
 			XmlElement Root = Doc.CreateElement(strSETTINGS_ROOT_NAME);
 			Doc.AppendChild(Root);
 			SaveParams.mGetXmlElement(Doc, Root);
-			using (FileStream fsSettings = File.Create(mGetSettingsFilePath()))
-			{
-				Doc.Save(fsSettings);
-			}
+			Doc.Save(mGetSettingsFilePath());
 		}
 
 		// 起動：ログ・設定・予定データ・サーバーを準備して動かす

@@ -52,10 +52,7 @@ namespace ActivitySchedule
                 return LoadParams;
             }
             XmlDocument Doc = new XmlDocument();
-            using (FileStream fsSettings = File.OpenRead(mGetSettingsFilePath()))
-            {
-                Doc.Load(fsSettings);
-            }
+            Doc.Load(mGetSettingsFilePath());
             LoadParams.mSetFromXmlElement(Doc.DocumentElement);
             return LoadParams;
         }
@@ -68,10 +65,7 @@ namespace ActivitySchedule
             XmlElement Root = Doc.CreateElement(strSETTINGS_ROOT_NAME);
             Doc.AppendChild(Root);
             SaveParams.mGetXmlElement(Doc, Root);
-            using (FileStream fsSettings = File.Create(mGetSettingsFilePath()))
-            {
-                Doc.Save(fsSettings);
-            }
+            Doc.Save(mGetSettingsFilePath());
         }
 
         // 起動：設定・ログ・保存先を準備し、自分の予定を読み込む
