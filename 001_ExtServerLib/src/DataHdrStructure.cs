@@ -360,6 +360,8 @@ namespace ExtServerLib.Tools
             l[0] = 0;
             r[0] = length - 1;
             st = 1;
+            // 同じキーが並ぶ区間では、昇順は先頭・降順は末尾の要素を根にして、ツリーの並びをリストの並びに揃える
+            int iStep = (this.CurrentSortingOrder == SortOrder.Ascending) ? -1 : 1;
             while (st > 0)
             {
                 st--;
@@ -368,6 +370,10 @@ namespace ExtServerLib.Tools
                 while (true)
                 {
                     iTmp = (sub_l + sub_r) / 2;
+                    while (sub_l <= iTmp + iStep && iTmp + iStep <= sub_r && iArray[iTmp + iStep].Data.mCompareIndex(iArray[iTmp].Data) == 0)
+                    {
+                        iTmp += iStep;
+                    }
                     this._mAddToTree(iArray[iTmp], ref dummy);
                     if (sub_l == sub_r)
                     {
@@ -775,7 +781,7 @@ namespace ExtServerLib.Tools
 
             if (this.iNodeNum <= 0)
             {
-                return 0;
+                return this.mDeleteAllData();
             }
             ////////////////////////////////////////////////////////////
             // ここから下でシェルソートのプログラムを行う
@@ -885,18 +891,18 @@ namespace ExtServerLib.Tools
         /// </summary>
         /// <param name="RefIndexData">探すデータ</param>
         /// <param name="OutHdrData">返すデータ</param>
-        /// <returns>0 : Successed, 1 :NotFound</returns>
+        /// <returns>0 : Successed, 1 :NotFound, 128 :Failed</returns>
         public int mGetDataHdr(IDataHdrNode RefIndexData, ref IDataHdrNode OutHdrData)
         {
             if (RefIndexData == null)
             {
                 Debug.mWriteComment(Debug.enSpace.ERR, "DataHdrStructure.mGetDataHdr A RefIndexData is null.");
-                return 0;
+                return 128;
             }
             if (OutHdrData != null)
             {
                 Debug.mWriteComment(Debug.enSpace.ERR, "DataHdrStructure.mGetDataHdr A OutHdrData is NOT null.");
-                return 0;
+                return 128;
             }
 
             if (this.bSorted)

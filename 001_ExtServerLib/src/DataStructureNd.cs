@@ -353,6 +353,9 @@ namespace ExtServerLib.Tools
                 intqs_stack_top[0] = 0;
                 intqs_stack_last[0] = Size - 1;
                 i_top = 1;
+                // Among equal keys, the first (Asc) or last (Desc) one in the list becomes the root,
+                // so that the tree order stays the list order.
+                Int32 iStep = (CurrentSortingOrder == DataStructureNd.SortOrder.Ascending) ? -1 : 1;
 
                 while (i_top > 0)
                 {
@@ -362,6 +365,11 @@ namespace ExtServerLib.Tools
                     while (1 != 0)
                     {
                         iBasePosOffset = (i_i + i_j) / 2;
+                        while ((i_i <= iBasePosOffset + iStep) && (iBasePosOffset + iStep <= i_j)
+                            && (ArrayNode[iBasePosOffset + iStep].Data.mCompareIndex(ArrayNode[iBasePosOffset].Data) == 0))
+                        {
+                            iBasePosOffset += iStep;
+                        }
 
                         iParentPos = _mAddToTree(ArrayNode[iBasePosOffset], ref ParentHdr);
 
@@ -702,7 +710,7 @@ namespace ExtServerLib.Tools
             }
             else if (iNodeNum <= 0)
             {
-                return 0;
+                return mDeleteAllData();
             }
             else
             {   // Do sort
@@ -822,13 +830,13 @@ namespace ExtServerLib.Tools
             if (RefIndexData == null)
             {
                 Debug.mWriteComment(Debug.enSpace.ERR, "DataStructureNd.mGetDataHdr A RefIndexData is null.");
-                return 0;
+                return 0 + 128;
             }
 
             if (OutHdrData != null)
             {
                 Debug.mWriteComment(Debug.enSpace.ERR, "DataStructureNd.mGetDataHdr A OutHdrData is NOT null.");
-                return 0;
+                return 0 + 128;
             }
 
             if (bSorted == true)

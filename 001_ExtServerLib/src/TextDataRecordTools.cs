@@ -126,7 +126,7 @@ namespace ExtServerLib.Tools
                 }
                 iThisTime_DNIndex++;
 
-                if ((iCursor2 >= iTargetMax) || (strTarget[iCursor2] == FIELD_CHAR_LF))
+                if ((iCursor2 + 1 >= iTargetMax) || (strTarget[iCursor2] == FIELD_CHAR_LF))
                 {
                     OutDF.iIndex = iThisTime_DFIndex;
                     OutDF.mSortDataNode();

@@ -49,6 +49,7 @@ namespace ExtServerLib
             catch (Exception e)
             {
                 _mSetLogMessage(LogingSpace.ERR, "ExtMediaTransportTest.ExtMediaTransportTest error -> " + e.Message);
+                throw;
             }
         }
 

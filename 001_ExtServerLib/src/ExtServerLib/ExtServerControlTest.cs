@@ -293,6 +293,9 @@ namespace ExtServerLib
             {
                 Debug.mWriteComment(Debug.enSpace.WARN,
                     "ExtServerControlTest._mTestLoop server.StartListen failed. -> " + e.Message);
+                server.Dispose();
+                server = null;
+                return (1);
             }
 
             // コントロールスレッドの生成

@@ -446,6 +446,8 @@ namespace ExtServerLib.Tools
             int iStackIndex = 1;
             iaL[0] = 0; 
             iaR[0] = ppHdr.Length - 1;
+            // 同じキーが並ぶ区間では、昇順は先頭・降順は末尾の要素を根にして、ツリーの並びをリストの並びに揃える
+            int iStep = (this.CurrentSortingOrder == SortOrder.Ascending) ? -1 : 1;
             while (iStackIndex > 0)
             {
                 iStackIndex--;
@@ -456,6 +458,10 @@ namespace ExtServerLib.Tools
 		        while(true)
 		        {	
 			        iSp = (left + right) / 2;
+			        while (left <= iSp + iStep && iSp + iStep <= right && ppHdr[iSp + iStep].Data.mCompareIndex(ppHdr[iSp].Data) == 0)
+			        {
+				        iSp += iStep;
+			        }
 	
 			        // ビンツリーに追加
 			        this._mAddToTree(ppHdr[iSp], ref spParentHdr);
@@ -876,7 +882,7 @@ namespace ExtServerLib.Tools
             // 登録データ数が０のとき（登録データがないとき）は、削除した後なので、ここまで。
             if (this.iNodeNum <= 0)
             {
-                return RET.S;
+                return this.mDeleteAllData();
             }
 
             DataIndex spListHdr = this.head;
@@ -1028,13 +1034,13 @@ namespace ExtServerLib.Tools
             if (RefIndexData == null)
             {
                 Debug.mWriteComment(Debug.enSpace.ERR, "DataStructure.mGetDataHdr A RefIndexData is null.");
-                return RET.S;
+                return RET.ERR;
             }
 
             if (OutHdrData != null)
             {
                 Debug.mWriteComment(Debug.enSpace.ERR, "DataStructure.mGetDataHdr A OutHdrData is NOT null.");
-                return RET.S;
+                return RET.ERR;
             }
 
             DataIndex spHdrData;

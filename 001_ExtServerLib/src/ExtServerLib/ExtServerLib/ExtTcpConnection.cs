@@ -383,6 +383,11 @@ namespace ExtServerLib
 						{
 							RDataBuffer.mWaitAndSetData(byteGetData, intGetLength);
 						}
+						else
+						{
+							// 0byte が返った場合は相手が切断した
+							bStreamError = true;
+						}
 					}
 				}   // ネットストリームのロック終わり
 
@@ -462,6 +467,8 @@ namespace ExtServerLib
 
 				// 受信バッファを初期化する
 				RDataBuffer.mStartUseBuffer();
+				// 送信バッファに残った前の接続の未送信データを捨てる
+				SDataBuffer.mAcceptGetData(iSEND_BUFFER_SIZE - SDataBuffer.mGetBufferFreeSize());
 
 				bool bExceptionError = false;
 				using (new MemoryResourceAutoLock(mrNetStreamSendLock))
