@@ -93,6 +93,25 @@ namespace Tests.Client
         }
 
         [Fact]
+        public void TemplateFileOfAnotherVersion_IsNotOverwrittenOnClose()
+        {
+            string file = Path.Combine(Path.GetDirectoryName(ServerTests.mNewCsvPath()), "templates.ytidt");
+            var templates = new YoteiTemplateList();
+            templates.mAddTemplate(new YoteiTemplate());
+            templates.mSaveToFile(file);
+            File.WriteAllText(file, File.ReadAllText(file).Replace("\"yottemp01\"", "\"yottemp99\""));
+            string stored = File.ReadAllText(file);
+            using (var edit = new W_EditYotei())
+            {
+                SettingsTests.mAnswerMessageBox();
+                Assert.Equal(2, edit.mPrepare(file));
+                SettingsTests.mAnswerMessageBox();
+                ServerTests.mInvoke(edit, "W_EditYotei_FormClosing", null, null);
+            }
+            Assert.Equal(stored, File.ReadAllText(file));
+        }
+
+        [Fact]
         public void TemplateList_ExportImport_OtherVersion_AndLimit()
         {
             string folder = Path.GetDirectoryName(ServerTests.mNewCsvPath());

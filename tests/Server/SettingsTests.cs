@@ -71,7 +71,7 @@ namespace Tests.Server
             Assert.Equal(new[] { "hc", "ha" }, hashes);
         }
 
-        private static void mAnswerMessageBox()
+        internal static void mAnswerMessageBox()
         {
             Tests.Client.ClientTests.mAnswerDialog(form =>
             {

@@ -532,8 +532,6 @@ namespace ActivitySchedule
         /// <returns></returns>
         public int mPrepare(string strInTemplateFilePath)
         {
-            strTemplateFilePath = strInTemplateFilePath;
-
             if (ExtServerLib.Tools.MP.mGetIsFileExists(strInTemplateFilePath) == true)
             {
                 int iResult = ydlYoteiTemplate.mLoadFromFile(strInTemplateFilePath);
@@ -551,6 +549,8 @@ namespace ActivitySchedule
                     }
                 }
             }
+            // 読み込めたファイル（または新しいファイル）にだけ保存する
+            strTemplateFilePath = strInTemplateFilePath;
 
             _mUpdateYoteiTemplateList();
 
