@@ -121,6 +121,10 @@ namespace Tests.ExtClient
                 }
                 Assert.Contains("\"1\"\r\n\"READONLY\"", received);
 
+                // メディアのないファイルデータは送るものがないので受け付ける
+                var nothing = new ExtFileData();
+                Assert.True(server.Pool.SendFileData(ref nothing));
+
                 byte[] content = Encoding.UTF8.GetBytes(new string('x', 70000) + "終");
                 var file = new ExtFileData();
                 file.Create(new MemoryStream(content), content.Length, "receive.csv", "", new ExtFileDataTimestampCreator());

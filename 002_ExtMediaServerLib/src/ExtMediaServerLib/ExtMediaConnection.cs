@@ -281,10 +281,10 @@ namespace ExtMediaServerLib
         private bool _mCheckMediaDataStockCount(int mediaDataCount)
         {
             // 引数チェック
-            if (mediaDataCount < 1)
+            if (mediaDataCount < 0)
             {
                 Debug.mWriteComment(Debug.enSpace.Error, "ExtMediaConnection.CheckMediaDataStockCount mediaDataCountが不正->" + mediaDataCount.ToString());
-                throw new ArgumentOutOfRangeException("mediaDataCount", "mediaDataCountは1以上に設定します->" + mediaDataCount.ToString());
+                throw new ArgumentOutOfRangeException("mediaDataCount", "mediaDataCountは0以上に設定します->" + mediaDataCount.ToString());
             }
 
             int iMaxMediaDataCount = MediaDataTransport.GetMaxMediaDataStockCount();
