@@ -149,5 +149,46 @@ namespace Tests.Server
             Assert.Equal(1, control.mGetAndSetYoteiData(4, true, null, ref current));
             control.Dispose();
         }
+
+        private static void mSetNamae(YoteiFileControl control, int no, string namae)
+        {
+            var record = new YoteiData();
+            record.mSetNo(no);
+            record.mSetNamae(namae);
+            YoteiData previous = null;
+            Assert.Equal(0, control.mGetAndSetYoteiData(no, false, record, ref previous));
+        }
+
+        [Fact]
+        public void FileControl_CreatesRealtimeCsv_ReadsDatabaseOnly_AndRetriesFailedSaves()
+        {
+            string database = ServerTests.mNewCsvPath();
+            string realtime = Path.Combine(Path.GetDirectoryName(database), "realtime.csv");
+            // 保存先の設定直後に終了しても、まだないCSVは作られる
+            var control = new YoteiFileControl();
+            control.mPrepare(3, new NullLog());
+            Assert.Equal(0, control.mLoadYoteiData(database, database, false));
+            control.Dispose();
+            Assert.True(File.Exists(database));
+            byte[] stored = File.ReadAllBytes(database);
+
+            control = new YoteiFileControl();
+            control.mPrepare(3, new NullLog());
+            Assert.Equal(0, control.mLoadYoteiData(database, realtime, true));
+            Assert.False(File.Exists(database + ".md5.txt"));
+            // リアルタイムCSVが作られる前の編集
+            mSetNamae(control, 2, "鈴木");
+            ServerTests.mWaitFileContains(realtime, "鈴木");
+            Assert.Equal(stored, File.ReadAllBytes(database));
+
+            // 他のプロセスが開いている間に保存できなかった編集は、後でやり直される
+            using (new FileStream(realtime, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                mSetNamae(control, 2, "佐藤");
+                Thread.Sleep(1500);
+            }
+            ServerTests.mWaitFileContains(realtime, "佐藤");
+            control.Dispose();
+        }
     }
 }

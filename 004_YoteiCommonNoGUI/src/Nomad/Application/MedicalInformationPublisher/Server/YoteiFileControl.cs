@@ -467,6 +467,7 @@ namespace ActivityScheduleServer
 					Debug.mWriteComment(Debug.enSpace.App, "YoteiFileControl._mSaveOperation _mOpenFile is error.");
 					Log.mOutputLog(LogingSpace.enLogFileOnly, "予定データCSVファイルが開けません。");
 					bDataSaveFailed = true;
+					bRequiredSaving = true;	// 保存できなかった要求は次回やり直す
 					return 1;
 				}
 				//
@@ -477,6 +478,7 @@ namespace ActivityScheduleServer
 					Debug.mWriteComment(Debug.enSpace.App, "YoteiFileControl._mSaveOperation _mSaveFile is error.");
 					Log.mOutputLog(LogingSpace.enLogFileOnly, strErrorMessage);
 					bDataSaveFailed = true;
+					bRequiredSaving = true;	// 保存できなかった要求は次回やり直す
 					fsFileStream.Dispose();
 					fsFileStream = null;
 					return 1;
@@ -523,8 +525,7 @@ namespace ActivityScheduleServer
 			bool bSuccessed = false;
 			for (int i = 0; i < iRETRY_NUM_FORCE_SAVE; i++)
 			{
-				bRequiredSaving = true;
-				bAllowCreateFile = false;
+				bAllowCreateFile = bAllowCreateFile && bRequiredSaving;	// 作成許可は保存されていない要求にだけ残す
 				if (_mSaveOperation() == 0)
 				{
 					bSuccessed = true;
@@ -717,8 +718,8 @@ namespace ActivityScheduleServer
 				if (bReadOnly == false)
 				{
 					ydYoteiDataList[iYoteiNo - 1].mCopy(ydInNewYotei);
+					bAllowCreateFile = bAllowCreateFile && bRequiredSaving;	// 作成許可は保存されていない要求にだけ残す
 					bRequiredSaving = true;
-					bAllowCreateFile = false;
 				}
 			}
 			//
