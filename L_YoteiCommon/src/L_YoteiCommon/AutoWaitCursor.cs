@@ -34,10 +34,3 @@ namespace L_YoteiCommon
         }
     }
 }
-
-namespace L_YoteiCommon
-{
-    public class Class1
-    {
-    }
-}

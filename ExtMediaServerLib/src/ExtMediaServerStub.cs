@@ -1,9 +1,0 @@
-namespace ExtMediaServerLib
-{
-    public class ExtMediaServerStub
-    {
-        public ExtMediaServerStub()
-        {
-        }
-    }
-}

@@ -1,3 +1,0 @@
-namespace ExtServerLib {
-  public class Class1 { }
-}
