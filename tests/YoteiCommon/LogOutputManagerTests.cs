@@ -20,10 +20,10 @@ namespace Tests.YoteiCommon
                 Assert.Equal(0, log.mSetLogSettings(true, basePath));
                 Assert.True(Directory.Exists(folder));
 
-                log.mOutputLog(LogingSpace.Error, "error-line");
-                log.mOutputLog(LogingSpace.Waring, "warn-line");
-                log.mOutputLog(LogingSpace.SpaceInformation, "comm-line");
-                log.mOutputLog(LogingSpace.enLogFileOnly, "out3-line");
+                log.mOutputLog(LogingSpace.enLocalError, "error-line");
+                log.mOutputLog(LogingSpace.enLocalWarn, "warn-line");
+                log.mOutputLog(LogingSpace.enLocalComm, "comm-line");
+                log.mOutputLog(LogingSpace.enOut3, "out3-line");
                 log.mOutputLog(LogingSpace.Debug, "debug-line");
                 log.mControlLoop();
 

@@ -500,7 +500,7 @@ namespace ActivityScheduleServer
 
             if (strMessages.Length > 1)
             {
-                this._mOutputLog(LogingSpace.e_ExtraWork,
+                this._mOutputLog(LogingSpace.enLocalWarn,
                                     "同じ予定データへ複数のアクセスがあります（エラー）");
                 return 2;
             }
@@ -537,7 +537,7 @@ namespace ActivityScheduleServer
 
             if (bSEError == true)
             {
-                this._mOutputLog(LogingSpace.e_ExtraWork, strSEMessage);
+                this._mOutputLog(LogingSpace.enLocalWarn, strSEMessage);
 
                 YoteiData ydTmpYotei = new YoteiData();
                 ydTmpYotei.mSetNo(this.iIndex);
@@ -546,7 +546,7 @@ namespace ActivityScheduleServer
 
                 if (iResult != Resources.RETURN_SUCCESS)
                 {
-                    this._mOutputLog(LogingSpace.e_ExtraWork,
+                    this._mOutputLog(LogingSpace.enLocalWarn,
                                         "送信データ生成エラーが発生しました。（エラー情報）");
 
                     return 2;
@@ -565,12 +565,12 @@ namespace ActivityScheduleServer
                 {
                     if (iResult == Resources.RETURN_ACTIVITYSCHEDULE_FILE_SAVE_ERROR)
                     {
-                        this._mOutputLog(LogingSpace.e_ExtraWork,
+                        this._mOutputLog(LogingSpace.enLocalWarn,
                                          "データの保存に失敗しました。");
                     }
                     else
                     {
-                        this._mOutputLog(LogingSpace.e_ExtraWork,
+                        this._mOutputLog(LogingSpace.enLocalWarn,
                                             "データの操作に失敗しました。");
 
                         return 2;
@@ -581,7 +581,7 @@ namespace ActivityScheduleServer
 
                 if (iResult != Resources.RETURN_SUCCESS)
                 {
-                    this._mOutputLog(LogingSpace.e_ExtraWork,
+                    this._mOutputLog(LogingSpace.enLocalWarn,
                                         "送信データ生成エラーが発生しました。（送信予定データ）");
 
                     return 2;
@@ -598,7 +598,7 @@ namespace ActivityScheduleServer
 
             if (bSendResult == false)
             {
-                this._mOutputLog(LogingSpace.e_ExtraWork,
+                this._mOutputLog(LogingSpace.enLocalWarn,
                                     "送信エラーが発生しました。");
 
                 return 2;
@@ -608,13 +608,13 @@ namespace ActivityScheduleServer
             {
                 if(bIsReadOnly == true)
                 {
-                    this._mOutputLog(LogingSpace.e_PlayInformation,
+                    this._mOutputLog(LogingSpace.enLocalComm,
                                      "データを取得しました。（ユーザー： "
                                         + strInAuthUserName + "）");
                 }
                 else
                 {
-                    this._mOutputLog(LogingSpace.e_PlayInformation,
+                    this._mOutputLog(LogingSpace.enLocalComm,
                                      "データを更新しました。（ユーザー： "
                                         + strInAuthUserName + "）");
                 }

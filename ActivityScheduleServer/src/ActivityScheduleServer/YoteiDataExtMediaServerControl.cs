@@ -160,7 +160,7 @@ namespace ActivityScheduleServer
                 // 待機プールに入れておく
                 if (!extWaitingPool.AddConnection(_conn))
                 {
-                    mOutputLog(LogingSpace.Error, "接続最大数（" + iMAX_CONNECTION.ToString() + "）を超えているため接続に失敗しました。");
+                    mOutputLog(LogingSpace.ERR, "接続最大数（" + iMAX_CONNECTION.ToString() + "）を超えているため接続に失敗しました。");
                     ExtMediaConnection _rejected = _conn;
                     _conn = null;
                     _rejected.Dispose();
@@ -169,7 +169,7 @@ namespace ActivityScheduleServer
             }
             catch (Exception ex)
             {
-                mOutputLog(LogingSpace.Error, "接続に失敗しました。" + ex.Message);
+                mOutputLog(LogingSpace.ERR, "接続に失敗しました。" + ex.Message);
                 if (_conn != null)
                 {
                     try
@@ -179,7 +179,7 @@ namespace ActivityScheduleServer
                     catch (Exception ex3)
                     {
                         Debug.mWriteComment(enSpace.Minor, "YoteiDataExtMediaServerControl._mClientConnected connection dispose error. -> " + ex3.Message);
-                        mOutputLog(LogingSpace.Error, "接続の切断に失敗しました(dispose)。" + ex3.Message);
+                        mOutputLog(LogingSpace.ERR, "接続の切断に失敗しました(dispose)。" + ex3.Message);
                     }
                     _conn = null;
                 }
@@ -197,7 +197,7 @@ namespace ActivityScheduleServer
         {
             if (extServer != null)
             {
-                mOutputLog(LogingSpace.Event, "行動予定サーバーを終了します");
+                mOutputLog(LogingSpace.COMM, "行動予定サーバーを終了します");
                 extServer.StopServer();
             }
 
@@ -316,12 +316,12 @@ namespace ActivityScheduleServer
                 {
                     extServer = new ExtFileDataServer(strServerIp, iServerPort, iMAX_CONNECTION, iMEDIA_STOCK_NUM, iMESSAGE_CHAR_NUM, this);
                     extServer.NewClientConnected += new ExtMediaClientConnectedEventHandler(this._mClientConnected);
-                    mOutputLog(LogingSpace.Event, "行動予定サーバーを開始します");
+                    mOutputLog(LogingSpace.COMM, "行動予定サーバーを開始します");
                     extServer.StartServer();
                 }
                 catch (Exception exServer)
                 {
-                    mOutputLog(LogingSpace.Error, "サーバーを開始できませんでした。" + exServer.Message);
+                    mOutputLog(LogingSpace.ERR, "サーバーを開始できませんでした。" + exServer.Message);
                     bFailure = true;
                     _mStopServer();
                 }
@@ -376,7 +376,7 @@ namespace ActivityScheduleServer
 
                     if (extConnectionPools[iId].AddConnection(confirmed) != true)
                     {
-                        mOutputLog(LogingSpace.Error, "接続最大数（" + 1.ToString() + "）を超えているため接続に失敗しました。[B1]");
+                        mOutputLog(LogingSpace.ERR, "接続最大数（" + 1.ToString() + "）を超えているため接続に失敗しました。[B1]");
                         return 1;
                     }
                 }
@@ -386,7 +386,7 @@ namespace ActivityScheduleServer
 
                     if (!extSourceNotSupportedPool.AddConnection(confirmed))
                     {
-                        mOutputLog(LogingSpace.Error, "接続最大数（" + 1.ToString() + "）を超えているため接続に失敗しました。[B2]");
+                        mOutputLog(LogingSpace.ERR, "接続最大数（" + 1.ToString() + "）を超えているため接続に失敗しました。[B2]");
                         return 1;
                     }
 
@@ -395,7 +395,7 @@ namespace ActivityScheduleServer
             }
             catch (Exception ex)
             {
-                mOutputLog(LogingSpace.Error, "接続に失敗しました。[C] " + ex.Message);
+                mOutputLog(LogingSpace.ERR, "接続に失敗しました。[C] " + ex.Message);
                 return 2;
             }
 
@@ -426,7 +426,7 @@ namespace ActivityScheduleServer
             }
             catch (Exception ex)
             {
-                mOutputLog(LogingSpace.Error, "接続に失敗しました。[A] " + ex.Message);
+                mOutputLog(LogingSpace.ERR, "接続に失敗しました。[A] " + ex.Message);
 
                 if (_confirmedConnections != null)
                 {
@@ -511,26 +511,26 @@ namespace ActivityScheduleServer
 
             if (Log != null)
             {
-                Lorrabex.Tools.LogingSpace Space = Lorrabex.Tools.LogingSpace.Event;
+                Lorrabex.Tools.LogingSpace Space = Lorrabex.Tools.LogingSpace.enLocalComm;
                 switch (OutputSpace)
                 {
-                    case LogingSpace.Debug:
+                    case LogingSpace.CONSOLE:
                         Space = Lorrabex.Tools.LogingSpace.Debug;
                         break;
-                    case LogingSpace.Error:
-                        Space = Lorrabex.Tools.LogingSpace.Error;
+                    case LogingSpace.ERR:
+                        Space = Lorrabex.Tools.LogingSpace.enLocalError;
                         break;
-                    case LogingSpace.Event:
-                        Space = Lorrabex.Tools.LogingSpace.Event;
+                    case LogingSpace.COMM:
+                        Space = Lorrabex.Tools.LogingSpace.enLocalComm;
                         break;
-                    case LogingSpace.Trace:
+                    case LogingSpace.OUTPUT_2:
                         Space = Lorrabex.Tools.LogingSpace.Trace;
                         break;
-                    case LogingSpace.Waring:
-                        Space = Lorrabex.Tools.LogingSpace.Waring;
+                    case LogingSpace.WARN:
+                        Space = Lorrabex.Tools.LogingSpace.enLocalWarn;
                         break;
-                    case LogingSpace.Info:
-                        Space = Lorrabex.Tools.LogingSpace.Info;
+                    case LogingSpace.OUTPUT_1:
+                        Space = Lorrabex.Tools.LogingSpace.enLocalComm;
                         break;
                     case LogingSpace.Max:
                         Space = Lorrabex.Tools.LogingSpace.Max;

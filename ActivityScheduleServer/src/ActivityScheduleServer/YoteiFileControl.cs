@@ -68,7 +68,7 @@ namespace ActivityScheduleServer
 				{
 					if (Log != null)
 					{
-						Log.mOutputLog(LogingSpace.enLogFileOnly, "予定データCSVファイルの書き込みに失敗-> 最新のデータが反映されない可能性があります");
+						Log.mOutputLog(LogingSpace.enOut3, "予定データCSVファイルの書き込みに失敗-> 最新のデータが反映されない可能性があります");
 					}
 				}
 				if (threadSaveThread != null)
@@ -465,7 +465,7 @@ namespace ActivityScheduleServer
 				if (_mOpenFile(strCsvFilePath, bAllowCreateFile, ref fsFileStream) != 0)
 				{
 					Debug.mWriteComment(Debug.enSpace.App, "YoteiFileControl._mSaveOperation _mOpenFile is error.");
-					Log.mOutputLog(LogingSpace.enLogFileOnly, "予定データCSVファイルが開けません。");
+					Log.mOutputLog(LogingSpace.enOut3, "予定データCSVファイルが開けません。");
 					bDataSaveFailed = true;
 					bRequiredSaving = true;	// 保存できなかった要求は次回やり直す
 					return 1;
@@ -476,7 +476,7 @@ namespace ActivityScheduleServer
 						ydYoteiList, ref strErrorMessage) != 0)
 				{
 					Debug.mWriteComment(Debug.enSpace.App, "YoteiFileControl._mSaveOperation _mSaveFile is error.");
-					Log.mOutputLog(LogingSpace.enLogFileOnly, strErrorMessage);
+					Log.mOutputLog(LogingSpace.enOut3, strErrorMessage);
 					bDataSaveFailed = true;
 					bRequiredSaving = true;	// 保存できなかった要求は次回やり直す
 					fsFileStream.Dispose();
@@ -540,7 +540,7 @@ namespace ActivityScheduleServer
 			}
 			else
 			{
-				Log.mOutputLog(LogingSpace.enLogFileOnly, "予定データCSVファイルを保存することができませんでした。データが失われた可能性があります。");
+				Log.mOutputLog(LogingSpace.enOut3, "予定データCSVファイルを保存することができませんでした。データが失われた可能性があります。");
 				return 1;
 			}
 		}
@@ -624,7 +624,7 @@ namespace ActivityScheduleServer
 					if (yoteiList == null)
 					{
 						Debug.mWriteComment(Debug.enSpace.App, "YoteiFileControl.mInitialize_LoadFile _mLoadFile is error.");
-						Log.mOutputLog(LogingSpace.enLogFileOnly, strErrorMessage);
+						Log.mOutputLog(LogingSpace.enOut3, strErrorMessage);
 						return 1;
 					}
 					ydYoteiDataList = yoteiList;

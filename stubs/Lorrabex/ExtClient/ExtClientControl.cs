@@ -254,7 +254,7 @@ namespace Lorrabex.ExtClient
             catch (Exception ex)
             {
                 Client.Close();
-                _mOutputLog(LogingSpace.SpaceError, "サーバーに接続できませんでした。" + ex.Message);
+                _mOutputLog(LogingSpace.enLocalError, "サーバーに接続できませんでした。" + ex.Message);
                 iStatus = iSTATUS_DISCONNECTED;
                 return;
             }
@@ -273,7 +273,7 @@ namespace Lorrabex.ExtClient
             }
             catch (Exception ex)
             {
-                _mOutputLog(LogingSpace.SpaceError, "通信が切断されました。" + ex.Message);
+                _mOutputLog(LogingSpace.enLocalError, "通信が切断されました。" + ex.Message);
             }
             if (iStatus != iSTATUS_DISCONNECT_FOR_ENDING && iStatus != iSTATUS_VERSION_MISMATCHED)
             {
@@ -400,7 +400,7 @@ namespace Lorrabex.ExtClient
         {
             if (WebBitConvert.mToInt32(Packet, 8) != iVERSION)
             {
-                _mOutputLog(LogingSpace.SpaceError, "サーバーのバージョンが異なります");
+                _mOutputLog(LogingSpace.enLocalError, "サーバーのバージョンが異なります");
                 iStatus = iSTATUS_VERSION_MISMATCHED;
                 return false;
             }
@@ -454,7 +454,7 @@ namespace Lorrabex.ExtClient
             _mReadInt32(Packet, ref iIndex, iEnd);
             if (iResponseKind == iRESPONSE_NOT_SUPPORTED)
             {
-                _mOutputLog(LogingSpace.SpaceError, "サーバーがこのバージョンに対応していません");
+                _mOutputLog(LogingSpace.enLocalError, "サーバーがこのバージョンに対応していません");
                 iStatus = iSTATUS_VERSION_MISMATCHED;
                 return false;
             }

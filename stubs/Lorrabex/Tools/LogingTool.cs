@@ -10,7 +10,7 @@ namespace Lorrabex.Tools
     }
 
     /// <summary>
-    /// ログの出力区分（別名は同じ意味の区分と同じ値）
+    /// ログの出力区分
     /// </summary>
     public enum LogingSpace
     {
@@ -21,19 +21,5 @@ namespace Lorrabex.Tools
         Debug,
         Trace,
         Max,
-
-        // エラー
-        Error = enLocalError,
-        SpaceError = enLocalError,
-        // 警告
-        Waring = enLocalWarn,
-        e_ExtraWork = enLocalWarn,
-        // 通信・情報
-        Event = enLocalComm,
-        Info = enLocalComm,
-        SpaceInformation = enLocalComm,
-        e_PlayInformation = enLocalComm,
-        // ファイル出力
-        enLogFileOnly = enOut3,
     }
 }

@@ -190,7 +190,7 @@ namespace ActivitySchedule.Yotei
                 return 0;
             }
 
-            _mOutputLog(LogingSpace.SpaceInformation, @"接続を開始します");
+            _mOutputLog(LogingSpace.enLocalComm, @"接続を開始します");
             csState = CommunicationState.StartConnect;
             bIsBusy = true;
 
@@ -252,7 +252,7 @@ namespace ActivitySchedule.Yotei
         {
             if (swTimeoutTimer.mGetTime() > iTIMEOUT_WAIT_CONNECTION_START)
             {
-                _mOutputLog(LogingSpace.SpaceError, @"通信できませんでした（タイムアウト[接続開始]）");
+                _mOutputLog(LogingSpace.enLocalError, @"通信できませんでした（タイムアウト[接続開始]）");
                 csState = CommunicationState.CannotConnect;
                 return 0;
             }
@@ -271,13 +271,13 @@ namespace ActivitySchedule.Yotei
             if (iGetStatus == iCOMM_STATUS_VERSION_MISMATCHED)
             {
                 Debug.mWriteComment(Debug.enSpace.SpaceInformation, @"YoteiDataTargetFromServer._mExe_StartConnect Server is not supported version.");
-                _mOutputLog(LogingSpace.SpaceError, @"通信できませんでした（サーバーがこのバージョンに対応していません）");
+                _mOutputLog(LogingSpace.enLocalError, @"通信できませんでした（サーバーがこのバージョンに対応していません）");
                 csState = CommunicationState.CannotConnect;
                 return 0;
             }
 
             Debug.mWriteComment(Debug.enSpace.SpaceInformation, @"YoteiDataTargetFromServer._mExe_StartConnect clControl.mGetConnectionStatus failed.");
-            _mOutputLog(LogingSpace.SpaceError, @"通信できませんでした（通信開始エラー）");
+            _mOutputLog(LogingSpace.enLocalError, @"通信できませんでした（通信開始エラー）");
             csState = CommunicationState.CannotConnect;
 
             return 0;
@@ -291,7 +291,7 @@ namespace ActivitySchedule.Yotei
             if (clControl.mGetMediaParams(ref strarrMediaName) != 0)
             {
                 Debug.mWriteComment(Debug.enSpace.SpaceError, @"YoteiDataTargetFromServer._mExe_GetMediaParameter clControl.mGetMediaParams failed.");
-                _mOutputLog(LogingSpace.SpaceError, @"通信できませんでした（メディアパラメータの取得失敗）");
+                _mOutputLog(LogingSpace.enLocalError, @"通信できませんでした（メディアパラメータの取得失敗）");
                 csState = CommunicationState.CannotConnect;
                 return 0;
             }
@@ -319,7 +319,7 @@ namespace ActivitySchedule.Yotei
             if (bIsMediaNameError)
             {
                 Debug.mWriteComment(Debug.enSpace.SpaceError, @"YoteiDataTargetFromServer._mExe_GetMediaParameter Media name error.");
-                _mOutputLog(LogingSpace.SpaceError, @"通信できませんでした（対応していないメディアの受信を要求されました）");
+                _mOutputLog(LogingSpace.enLocalError, @"通信できませんでした（対応していないメディアの受信を要求されました）");
                 csState = CommunicationState.CannotConnect;
                 return 0;
             }
@@ -485,11 +485,11 @@ namespace ActivitySchedule.Yotei
                 if (iSubRet == 4)
                 {
                     Debug.mWriteComment(Debug.enSpace.SpaceError, @"YoteiDataTargetFromServer._mSubSub_CreateReceivedData Received file data size is over.");
-                    _mOutputLog(LogingSpace.SpaceError, @"通信できませんでした（ファイルサイズが大きすぎます）");
+                    _mOutputLog(LogingSpace.enLocalError, @"通信できませんでした（ファイルサイズが大きすぎます）");
                     return 1;
                 }
                 Debug.mWriteComment(Debug.enSpace.SpaceError, @"YoteiDataTargetFromServer._mSubSub_CreateReceivedData fdAssembler.mSetMediaData failed.");
-                _mOutputLog(LogingSpace.SpaceError, @"通信できませんでした（ファイルの組み立てに失敗）");
+                _mOutputLog(LogingSpace.enLocalError, @"通信できませんでした（ファイルの組み立てに失敗）");
                 return 1;
             }
 
@@ -505,7 +505,7 @@ namespace ActivitySchedule.Yotei
                     return 2;
                 }
                 Debug.mWriteComment(Debug.enSpace.SpaceError, @"YoteiDataTargetFromServer._mSubSub_CreateReceivedData fdAssembler.mGetLockedFileData failed.");
-                _mOutputLog(LogingSpace.SpaceError, @"通信できませんでした（ファイルの組み立てに失敗[2]）");
+                _mOutputLog(LogingSpace.enLocalError, @"通信できませんでした（ファイルの組み立てに失敗[2]）");
                 return 1;
             }
 
@@ -612,7 +612,7 @@ namespace ActivitySchedule.Yotei
             catch (Exception ex)
             {
                 Debug.mWriteComment(Debug.enSpace.SpaceError, @"YoteiDataTargetFromServer._mSubSub_CreateReceivedData create image failed. -> " + ex.Message);
-                _mOutputLog(LogingSpace.SpaceError, @"通信できませんでした（予定データの生成に失敗）");
+                _mOutputLog(LogingSpace.enLocalError, @"通信できませんでした（予定データの生成に失敗）");
                 ydReceiveYoteiData_Creating = null;
                 return 1;
             }
@@ -728,7 +728,7 @@ namespace ActivitySchedule.Yotei
                 if (iSubRet != 0)
                 {
                     Debug.mWriteComment(Debug.enSpace.SpaceError, @"YoteiDataTargetFromServer._mExe_Playing message send error.");
-                    _mOutputLog(LogingSpace.SpaceError, @"通信できませんでした（メッセージデータの送信失敗）");
+                    _mOutputLog(LogingSpace.enLocalError, @"通信できませんでした（メッセージデータの送信失敗）");
                     csState = CommunicationState.CannotConnect;
                     return 0;
                 }
@@ -741,7 +741,7 @@ namespace ActivitySchedule.Yotei
             {
                 //  通信切断
                 Debug.mWriteComment(Debug.enSpace.SpaceError, @"YoteiDataTargetFromServer._mExe_Playing Media name error.");
-                _mOutputLog(LogingSpace.SpaceError, @"通信できませんでした（メディアデータの取得失敗）");
+                _mOutputLog(LogingSpace.enLocalError, @"通信できませんでした（メディアデータの取得失敗）");
                 csState = CommunicationState.CannotConnect;
                 return 0;
             }
@@ -814,7 +814,7 @@ namespace ActivitySchedule.Yotei
         private int _mExe_EndConnect(ExtClientControl clControl, ref CommunicationState csState,
             StopWatchN swTimeoutTimer, ref bool bIsBusy)
         {
-            _mOutputLog(LogingSpace.SpaceInformation, @"接続を終了します");
+            _mOutputLog(LogingSpace.enLocalComm, @"接続を終了します");
 
             if (clControl != null)
             {
@@ -837,7 +837,7 @@ namespace ActivitySchedule.Yotei
                 clControl.mEndConnect();
             }
 
-            _mOutputLog(LogingSpace.SpaceError, @"接続が切断されました");
+            _mOutputLog(LogingSpace.enLocalError, @"接続が切断されました");
             swTimeoutTimer.mStart();
             csState = CommunicationState.WaitRestart;
             bIsBusy = true;

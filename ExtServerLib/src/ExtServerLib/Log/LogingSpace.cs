@@ -10,13 +10,5 @@ namespace ExtServerLib.Log
         OUTPUT_3, 
         CONSOLE,
         Max,
-
-        // 同じ意味の区分の別名
-        Error = ERR,
-        Waring = WARN,
-        Event = COMM,
-        Info = OUTPUT_1,
-        Trace = OUTPUT_2,
-        Debug = CONSOLE,
     }
 }
