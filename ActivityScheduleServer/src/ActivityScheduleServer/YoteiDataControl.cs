@@ -209,11 +209,11 @@ namespace ActivityScheduleServer
                 ydYoteiData.mSetNamae(tdrsRecords.mGetDataNode(1, 2));
                 if (tdrsRecords.mGetDataNode(1, 3).ToUpperInvariant() == "SHOW")
                 {
-                    ydYoteiData.mSetNamaePlateSide(NamaePlateSide.e_NamaePlate_1);
+                    ydYoteiData.mSetNamaePlateSide(NamaePlateSide.SideA);
                 }
                 else
                 {
-                    ydYoteiData.mSetNamaePlateSide(NamaePlateSide.e_NamaePlate_2);
+                    ydYoteiData.mSetNamaePlateSide(NamaePlateSide.SideB);
                 }
                 ydYoteiData.mSetYotei(tdrsRecords.mGetDataNode(1, 4));
                 ydYoteiData.mSetJikoku(tdrsRecords.mGetDataNode(1, 5));
@@ -331,7 +331,7 @@ namespace ActivityScheduleServer
             String strNamaePlate1 = "HIDE";
             String strNamaePlate2 = "HIDE";
 
-            if (ydYoteiData.mGetNamaePlateSide() == NamaePlateSide.e_NamaePlate_1)
+            if (ydYoteiData.mGetNamaePlateSide() == NamaePlateSide.SideA)
             {
                 strNamaePlate1 = "SHOW";
             }

@@ -117,11 +117,11 @@ namespace ActivityScheduleServer
 				yotei_retData[i].mSetNamae(tdrRecords.mGetDataNode(2, i+1));
 				if (tdrRecords.mGetDataNode(3, i+1).ToUpperInvariant() == "SHOW")
 				{
-					yotei_retData[i].mSetNamaePlateSide(NamaePlateSide.Left);
+					yotei_retData[i].mSetNamaePlateSide(NamaePlateSide.SideA);
 				}
 				else
 				{
-					yotei_retData[i].mSetNamaePlateSide(NamaePlateSide.Right);
+					yotei_retData[i].mSetNamaePlateSide(NamaePlateSide.SideB);
 				}
 				yotei_retData[i].mSetYotei(tdrRecords.mGetDataNode(5, i+1));
 				yotei_retData[i].mSetJikoku(tdrRecords.mGetDataNode(6, i+1));
@@ -191,7 +191,7 @@ namespace ActivityScheduleServer
 				NamaePlateSide side = ydItem.mGetNamaePlateSide();
 				tdeShow = new TextDataNode();
 				tdeHide = new TextDataNode();
-				if (side == NamaePlateSide.Left)
+				if (side == NamaePlateSide.SideA)
 				{
 					tdeShow.mSetData(3, "SHOW");
 					tdeHide.mSetData(4, "HIDE");

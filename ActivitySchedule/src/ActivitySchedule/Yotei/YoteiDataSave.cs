@@ -160,10 +160,10 @@ namespace ActivitySchedule.Yotei
 
 			int _iNo = 0;
 			int.TryParse(_tdrRecordsRead.mGetDataNode(1, 1), out _iNo);
-			NamaePlateSide _nsNamaePlateSide = NamaePlateSide.Hide;
+			NamaePlateSide _nsNamaePlateSide = NamaePlateSide.SideB;
 			if (_tdrRecordsRead.mGetDataNode(2, 3).ToLowerInvariant() == "show")
 			{
-				_nsNamaePlateSide = NamaePlateSide.Show;
+				_nsNamaePlateSide = NamaePlateSide.SideA;
 			}
 
 			YoteiData _ydRead = new YoteiData();
@@ -211,7 +211,7 @@ namespace ActivitySchedule.Yotei
 
 			string _strNamaePlateTo = "HIDE";
 			string _strNamaePlateFrom = "HIDE";
-			if (InYotei.mGetNamaePlateSide() == NamaePlateSide.Hide)
+			if (InYotei.mGetNamaePlateSide() == NamaePlateSide.SideB)
 			{
 				_strNamaePlateTo = "SHOW";
 			}

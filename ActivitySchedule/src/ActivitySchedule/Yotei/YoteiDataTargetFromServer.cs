@@ -373,7 +373,7 @@ namespace ActivitySchedule.Yotei
                 tdnItemAdd= new TextDataNode();
                 tdfStructParams = new TextDataFields();
                 tdfStructParams.iIndex = iIndexDataFields++;
-                if (nsNamaePlateSide == NamaePlateSide.Omote)
+                if (nsNamaePlateSide == NamaePlateSide.SideA)
                 {
                     tdnItem.mSetData(1, "SHOW");
                     tdnItemAdd.mSetData(2, "HIDE");
@@ -569,12 +569,12 @@ namespace ActivitySchedule.Yotei
                     ydOut.mSetNamae(ydrReceiveData.mGetDataNode(1, 2));
                     if (ydrReceiveData.mGetDataNode(1, 3).ToUpperInvariant() == "SHOW")
                     {
-                        ydOut.mSetNamaePlateSide(NamaePlateSide.Omote);
+                        ydOut.mSetNamaePlateSide(NamaePlateSide.SideA);
                     }
                     else
                     {
                         //  HIDDEN（不可視）の場合は常に裏面
-                        ydOut.mSetNamaePlateSide(NamaePlateSide.Ura);
+                        ydOut.mSetNamaePlateSide(NamaePlateSide.SideB);
                     }
                     ydOut.mSetYotei(ydrReceiveData.mGetDataNode(1, 4));
                     ydOut.mSetJikoku(ydrReceiveData.mGetDataNode(1, 5));
