@@ -148,7 +148,7 @@ namespace ActivitySchedule
             ActivitySchedule.YoteiTemplate.YoteiTemplate ytSelected = ydlYoteiTemplate.mGetTemplate(iSelected);
             if (ytSelected == null)
             {
-                mWriteComment(enSpace.child, "W_EditYotei._mSelectTemplate ytSelected is null.");
+                mWriteComment(enSpace.Error, "W_EditYotei._mSelectTemplate ytSelected is null.");
                 return 2;
             }
 
@@ -199,7 +199,7 @@ namespace ActivitySchedule
 
             if (ydlYoteiTemplate.mDeleteTemplate(iSelected) != 0)
             {
-                mWriteComment(enSpace.child, "W_EditYotei._mDeleteTemplate iSelected is error.");
+                mWriteComment(enSpace.Error, "W_EditYotei._mDeleteTemplate iSelected is error.");
 
                 return 1;
             }
@@ -568,7 +568,7 @@ namespace ActivitySchedule
         {
             if (ytdInCurrentYotei is null)
             {
-                mWriteComment(enSpace.parent, "W_EditYotei.mSetParam ytdInCurrentYotei is null.");
+                mWriteComment(enSpace.Error, "W_EditYotei.mSetParam ytdInCurrentYotei is null.");
                 return 128;
             }
 
@@ -590,7 +590,7 @@ namespace ActivitySchedule
         {
             if (!(ydOutNewYotei is null))
             {
-                mWriteComment(enSpace.parent, "W_EditYotei.mSetParam ytdInCurrentYotei is not null.");
+                mWriteComment(enSpace.Error, "W_EditYotei.mSetParam ytdInCurrentYotei is not null.");
                 return 128;
             }
 

@@ -136,14 +136,14 @@ namespace ActivityScheduleServer
         {
             if (strInCsv == null)
             {
-                Debug.mWriteComment(Debug.enSpace.e_Extra,
+                Debug.mWriteComment(Debug.enSpace.Error,
                                     "YoteiDataControl._mCreateReceivedYoteiData strInCsv is null.");
                 return Resources.RETURN_ARGUMENT_ERROR;
             }
 
             if (ydOutYoteiData != null)
             {
-                Debug.mWriteComment(Debug.enSpace.e_Extra,
+                Debug.mWriteComment(Debug.enSpace.Error,
                                     "YoteiDataControl._mCreateReceivedYoteiData ydOutYoteiData is not null.");
                 return Resources.RETURN_ARGUMENT_ERROR;
             }
@@ -153,7 +153,7 @@ namespace ActivityScheduleServer
             Int32 iResult = TextDataRecordTools.mGetTextDataRecordFromCSVText2(strInCsv, tdrsRecords);
             if (iResult != Resources.RETURN_SUCCESS)
             {
-                Debug.mWriteComment(Debug.enSpace.e_ResultNG,
+                Debug.mWriteComment(Debug.enSpace.Error,
                                     "YoteiDataControl._mCreateReceivedYoteiData mGetTextDataRecordFromCSVText Error.");
                 return Resources.RETURN_ERROR;
             }
@@ -175,7 +175,7 @@ namespace ActivityScheduleServer
             {
                 if (Int32.TryParse(strLine1FieldValue1, out iInNo) == false)
                 {
-                    Debug.mWriteComment(Debug.enSpace.e_ResultNG,
+                    Debug.mWriteComment(Debug.enSpace.Error,
                                         "YoteiDataControl._mCreateReceivedYoteiData TryParse Error. (1)");
                     bSetData = true;
                 }
@@ -183,7 +183,7 @@ namespace ActivityScheduleServer
                 {
                     if (iInNo != iIndex)
                     {
-                        Debug.mWriteComment(Debug.enSpace.e_ResultNG,
+                        Debug.mWriteComment(Debug.enSpace.Error,
                                             "YoteiDataControl._mCreateReceivedYoteiData Index Error. "
                                             + iInNo.ToString() + " != "
                                             + this.iIndex.ToString());
@@ -259,7 +259,7 @@ namespace ActivityScheduleServer
 
             if (bSetData == true)
             {
-                Debug.mWriteComment(Debug.enSpace.e_ResultNG,
+                Debug.mWriteComment(Debug.enSpace.Error,
                                     "YoteiDataControl._mCreateReceivedYoteiData Operation failed.");
 
                 return Resources.RETURN_ERROR;
@@ -287,14 +287,14 @@ namespace ActivityScheduleServer
         {
             if (ydInYoteiData == null)
             {
-                Debug.mWriteComment(Debug.enSpace.e_Extra,
+                Debug.mWriteComment(Debug.enSpace.Error,
                                     "YoteiDataControl._mCreateReceivedYoteiData ydInYoteiData is null.");
                 return Resources.RETURN_ARGUMENT_ERROR;
             }
 
             if (efdOutFileData != null)
             {
-                Debug.mWriteComment(Debug.enSpace.e_Extra,
+                Debug.mWriteComment(Debug.enSpace.Error,
                                     "YoteiDataControl._mCreateReceivedYoteiData efdOutFileData is not null.");
                 return Resources.RETURN_ARGUMENT_ERROR;
             }
@@ -431,12 +431,12 @@ namespace ActivityScheduleServer
 
             if (TextDataRecordTools.mGetCSVTextFromTextDataRecord(tdrsRecords, 2, 9, ref strMediaText) != Resources.RETURN_SUCCESS)
             {
-                Debug.mWriteComment(Debug.enSpace.e_ResultNG,
+                Debug.mWriteComment(Debug.enSpace.Error,
                                     "YoteiDataControl._mCreateSendYoteiData mGetCSVTextFromTextDataRecord failed.");
                 return Resources.RETURN_ERROR;
             }
 
-            Debug.mWriteComment(Debug.enSpace.e_Information,
+            Debug.mWriteComment(Debug.enSpace.Debug,
                                     "SERVER SEND MEDIA : " + strMediaText);
 
             Byte[] bData = null;
@@ -451,7 +451,7 @@ namespace ActivityScheduleServer
             }
             catch (Exception ex)
             {
-                Debug.mWriteComment(Debug.enSpace.e_ResultNG,
+                Debug.mWriteComment(Debug.enSpace.Error,
                                     "YoteiDataControl._mCreateSendYoteiData memoryStream not created. -> "
                                         + ex.Message);
                 return Resources.RETURN_ERROR;
@@ -469,7 +469,7 @@ namespace ActivityScheduleServer
             }
             catch (Exception ex)
             {
-                Debug.mWriteComment(Debug.enSpace.e_ResultNG,
+                Debug.mWriteComment(Debug.enSpace.Error,
                                     "YoteiDataControl._mCreateSendYoteiData tmpFileData not created. -> "
                                         + ex.Message);
                 return Resources.RETURN_ERROR;
@@ -654,28 +654,28 @@ namespace ActivityScheduleServer
         {
             if (iInIndex < Resources.YOTEI_INDEX_MINIMUM_VALUE)
             {
-                Debug.mWriteComment(Debug.enSpace.e_Extra,
+                Debug.mWriteComment(Debug.enSpace.Error,
                                     "YoteiDataControl.mPrepare iIndex is less than 1.");
                 return Resources.RETURN_ARGUMENT_ERROR;
             }
 
             if (yfcInControl == null)
             {
-                Debug.mWriteComment(Debug.enSpace.e_Extra,
+                Debug.mWriteComment(Debug.enSpace.Error,
                                     "YoteiDataControl.mPrepare yfcInControl is null.");
                 return Resources.RETURN_ARGUMENT_ERROR;
             }
 
             if (fdscInConnectionPool == null)
             {
-                Debug.mWriteComment(Debug.enSpace.e_Extra,
+                Debug.mWriteComment(Debug.enSpace.Error,
                                     "YoteiDataControl.mPrepare fdscInConnectionPool is null.");
                 return Resources.RETURN_ARGUMENT_ERROR;
             }
 
             if (InLog == null)
             {
-                Debug.mWriteComment(Debug.enSpace.e_Extra,
+                Debug.mWriteComment(Debug.enSpace.Error,
                                     "YoteiDataControl.mPrepare InLog is null.");
                 return Resources.RETURN_ARGUMENT_ERROR;
             }

@@ -178,7 +178,7 @@ namespace ActivityScheduleServer
                     }
                     catch (Exception ex3)
                     {
-                        Debug.mWriteComment(enSpace.Minor, "YoteiDataExtMediaServerControl._mClientConnected connection dispose error. -> " + ex3.Message);
+                        Debug.mWriteComment(enSpace.Warning, "YoteiDataExtMediaServerControl._mClientConnected connection dispose error. -> " + ex3.Message);
                         mOutputLog(LogingSpace.ERR, "接続の切断に失敗しました(dispose)。" + ex3.Message);
                     }
                     _conn = null;
@@ -233,17 +233,17 @@ namespace ActivityScheduleServer
         {
             if (inSourceNames == null)
             {
-                Debug.mWriteComment(enSpace.NonFatal, "YoteiDataExtMediaServerControl.mPrepare inSourceNames is null.");
+                Debug.mWriteComment(enSpace.Warning, "YoteiDataExtMediaServerControl.mPrepare inSourceNames is null.");
                 return 128;
             }
             if (outConnectionPoolHdrs != null)
             {
-                Debug.mWriteComment(enSpace.NonFatal, "YoteiDataExtMediaServerControl.mPrepare outConnectionPoolHdrs is not null.");
+                Debug.mWriteComment(enSpace.Warning, "YoteiDataExtMediaServerControl.mPrepare outConnectionPoolHdrs is not null.");
                 return 128;
             }
             if (extWaitingPool != null)
             {
-                Debug.mWriteComment(enSpace.NonFatal, "YoteiDataExtMediaServerControl.mPrepare already prepared.");
+                Debug.mWriteComment(enSpace.Warning, "YoteiDataExtMediaServerControl.mPrepare already prepared.");
                 return 128;
             }
 
@@ -349,7 +349,7 @@ namespace ActivityScheduleServer
                 string strRequestedSource = "";
                 if (!confirmed.GetRequiredSourceName(ref strRequestedSource))
                 {
-                    Debug.mWriteComment(enSpace.NonFatal, "YoteiDataExtMediaServerControl._mSub_ProcessWaitingConnection_AddToMatchedPool GetRequiredSourceName fairure.");
+                    Debug.mWriteComment(enSpace.Warning, "YoteiDataExtMediaServerControl._mSub_ProcessWaitingConnection_AddToMatchedPool GetRequiredSourceName fairure.");
                 }
 
                 int iId = -1;

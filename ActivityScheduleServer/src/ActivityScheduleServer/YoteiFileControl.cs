@@ -359,7 +359,7 @@ namespace ActivityScheduleServer
 		{
 			if (fsOut != null)
 			{
-				Debug.mWriteComment(Debug.enSpace.Caution, "YoteiFileControl._mOpenFile fsOut is not null.");
+				Debug.mWriteComment(Debug.enSpace.Warning, "YoteiFileControl._mOpenFile fsOut is not null.");
 				return 128;
 			}
 
@@ -552,7 +552,7 @@ namespace ActivityScheduleServer
 			//
 			if (iInYoteiNum <= 0)
 			{
-				Debug.mWriteComment(Debug.enSpace.Caution, "YoteiFileControl.mPrepare iYoteiNum is error.");
+				Debug.mWriteComment(Debug.enSpace.Warning, "YoteiFileControl.mPrepare iYoteiNum is error.");
 				return 128;
 			}
 			if (InLog == null)

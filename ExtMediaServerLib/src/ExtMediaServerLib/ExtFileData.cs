@@ -187,7 +187,7 @@ namespace ExtMediaServerLib
 
             if (index != iZeroMediaLength)
             {
-                Debug.mWriteComment(Debug.enSpace.Line, "ExtFileData._mSub_Create iCount is error.");
+                Debug.mWriteComment(Debug.enSpace.Error, "ExtFileData._mSub_Create iCount is error.");
             }
 
             mediaData[0].UnlockMediaData(ref mediaHdr, (int)index, timestampCreatorHdr.GetCount());

@@ -56,7 +56,7 @@ namespace ExtMediaServerLib
                 // プールリストに登録する
                 if (Connections.mAddDataHdrToTail(connection) != 0)
                 {
-                    Debug.mWriteComment(Debug.enSpace.Line, "ExtMediaConnectionPool.AddConnection mAddDataHdrToTail failed.");
+                    Debug.mWriteComment(Debug.enSpace.Error, "ExtMediaConnectionPool.AddConnection mAddDataHdrToTail failed.");
                 }
 
                 return true;
@@ -95,7 +95,7 @@ namespace ExtMediaServerLib
                     ExtMediaConnection confirmed = (ExtMediaConnection)CurrentHdr.Data;
                     if (Connections.mDeleteDataHdr(confirmed) != 0)
                     {
-                        Debug.mWriteComment(Debug.enSpace.Line, "ExtMediaConnectionPool.PutConfirmedConnections mDeleteDataHdr failed.");
+                        Debug.mWriteComment(Debug.enSpace.Error, "ExtMediaConnectionPool.PutConfirmedConnections mDeleteDataHdr failed.");
                     }
                     CurrentHdr.mGetNext(ref CurrentHdr);
                 }
@@ -152,7 +152,7 @@ namespace ExtMediaServerLib
                     ExtMediaConnection confirmed = (ExtMediaConnection)CurrentHdr.Data;
                     if (Connections.mDeleteDataHdr(confirmed) != 0)
                     {
-                        Debug.mWriteComment(Debug.enSpace.Line, "ExtMediaConnectionPool.PutDisconnectRequiredConnections mDeleteDataHdr failed.");
+                        Debug.mWriteComment(Debug.enSpace.Error, "ExtMediaConnectionPool.PutDisconnectRequiredConnections mDeleteDataHdr failed.");
                     }
                     CurrentHdr.mGetNext(ref CurrentHdr);
                 }

@@ -33,7 +33,7 @@ namespace ExtMediaServerLib
         {
             if (maxConnection < 1 || FileDataSendConnectionPool.iMAXCONNECTION_LIMIT < maxConnection)
             {
-                Debug.mWriteComment(Debug.enSpace.iExtMediaMediaServerLib, "FileDataSendConnectionPool.FileDataSendConnectionPool maxConnection error.");
+                Debug.mWriteComment(Debug.enSpace.Error, "FileDataSendConnectionPool.FileDataSendConnectionPool maxConnection error.");
                 throw new ArgumentOutOfRangeException("maxConnection", "1から" + FileDataSendConnectionPool.iMAXCONNECTION_LIMIT.ToString() + "までの値をセットします");
             }
 
@@ -99,7 +99,7 @@ namespace ExtMediaServerLib
             {
                 if (connection == null)
                 {
-                    Debug.mWriteComment(Debug.enSpace.iExtMediaMediaServerLib, "SourceNameWaitConnectionPool.AddConnection connection is null.");
+                    Debug.mWriteComment(Debug.enSpace.Error, "SourceNameWaitConnectionPool.AddConnection connection is null.");
                     throw new ArgumentNullException("connection");
                 }
 
@@ -114,12 +114,12 @@ namespace ExtMediaServerLib
                     {
                         if (!connection.SendFileData(this.latestFileData))
                         {
-                            Debug.mWriteComment(Debug.enSpace.iExtMediaMediaServerLib, "SourceNameWaitConnectionPool.AddConnection send latest data failed.(1)");
+                            Debug.mWriteComment(Debug.enSpace.Error, "SourceNameWaitConnectionPool.AddConnection send latest data failed.(1)");
                         }
                     }
                     catch (Exception ex)
                     {
-                        Debug.mWriteComment(Debug.enSpace.iExtMediaMediaServerLib, "SourceNameWaitConnectionPool.AddConnection send latest data failed.(2) -> " + ex.Message);
+                        Debug.mWriteComment(Debug.enSpace.Error, "SourceNameWaitConnectionPool.AddConnection send latest data failed.(2) -> " + ex.Message);
                     }
                 }
                 return true;

@@ -31,7 +31,7 @@ namespace ExtMediaServerLib
         {
             if (maxConnection < 1 || SourceNameWaitConnectionPool.iMAXCONNECTION_LIMIT < maxConnection)
             {
-                Debug.mWriteComment(Debug.enSpace.iExtMediaMediaServerLib, "SourceNameWaitConnectionPool.SourceNameWaitConnectionPool maxConnection error.");
+                Debug.mWriteComment(Debug.enSpace.Error, "SourceNameWaitConnectionPool.SourceNameWaitConnectionPool maxConnection error.");
                 throw new ArgumentOutOfRangeException("maxConnection", "1から" + SourceNameWaitConnectionPool.iMAXCONNECTION_LIMIT.ToString() + "までの値をセットします");
             }
 
@@ -81,7 +81,7 @@ namespace ExtMediaServerLib
             {
                 if (connection == null)
                 {
-                    Debug.mWriteComment(Debug.enSpace.iExtMediaMediaServerLib, "SourceNameWaitConnectionPool.AddConnection connection is null.");
+                    Debug.mWriteComment(Debug.enSpace.Error, "SourceNameWaitConnectionPool.AddConnection connection is null.");
                     throw new ArgumentNullException("connection");
                 }
 

@@ -88,7 +88,7 @@ namespace ActivitySchedule
             try {
                 file = File.AppendText(strFilePath);
             } catch (Exception ee) {
-                Debug.mWriteComment(Debug.enSpace.enLocal, "LogOutputManager._mAppendLogToFile -> " + ee.Message);
+                Debug.mWriteComment(Debug.enSpace.Error, "LogOutputManager._mAppendLogToFile -> " + ee.Message);
                 return 1;
             }
 
@@ -257,7 +257,7 @@ namespace ActivitySchedule
                     if (FileControl.mCreateDirectory(strBaseFolder) == 0) {
                         bWriteToFile = true;
                     } else {
-                        Debug.mWriteComment(Debug.enSpace.enLocal, "LogOutputManager.mSetLogSettings creating folder is not created.");
+                        Debug.mWriteComment(Debug.enSpace.Error, "LogOutputManager.mSetLogSettings creating folder is not created.");
                     }
                 } else {
                     bWriteToFile = true;

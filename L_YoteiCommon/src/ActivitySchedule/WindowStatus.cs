@@ -126,7 +126,7 @@ namespace ActivitySchedule
                 XMLWrite.mAddAttribute(DocHdr, OutElem, XmlId.ID_WW, iWindowWidth);
                 XMLWrite.mAddAttribute(DocHdr, OutElem, XmlId.ID_WH, iWindowHeight);
             } catch (Exception e) {
-                Debug.mWriteComment(Debug.enSpace.enLocal, "WindowLocationStatus.mGetXmlElement Error -> " + e.Message);
+                Debug.mWriteComment(Debug.enSpace.Error, "WindowLocationStatus.mGetXmlElement Error -> " + e.Message);
                 throw;
             }
 
@@ -145,7 +145,7 @@ namespace ActivitySchedule
                 iWindowWidth = XMLRead.mGetXMLAttValue(InElem, XmlId.ID_WW, iWindowWidth);
                 iWindowHeight = XMLRead.mGetXMLAttValue(InElem, XmlId.ID_WH, iWindowHeight);
             } catch (Exception e) {
-                Debug.mWriteComment(Debug.enSpace.enLocal, "WindowLocationStatus.mSetFromXmlElement XML Error. ->" + e.Message);
+                Debug.mWriteComment(Debug.enSpace.Error, "WindowLocationStatus.mSetFromXmlElement XML Error. ->" + e.Message);
                 throw;
             }
 
@@ -273,7 +273,7 @@ namespace ActivitySchedule
                 wxeWindowState = XMLWrite.mAddChildElement(DocHdr, OutElem, XmlId.WindowPosition);
                 wsWindowStatus.mGetXmlElement(DocHdr, wxeWindowState);
             } catch (Exception e) {
-                Debug.mWriteComment(Debug.enSpace.enLocal, "WindowStatus.mGetXmlElement Error -> " + e.Message);
+                Debug.mWriteComment(Debug.enSpace.Error, "WindowStatus.mGetXmlElement Error -> " + e.Message);
                 throw;
             }
 
@@ -305,11 +305,11 @@ namespace ActivitySchedule
                         }
                     }
                 } else {
-                    Debug.mWriteComment(Debug.enSpace.enLocal, "WindowStatus.mGetXmlElement Version error.");
+                    Debug.mWriteComment(Debug.enSpace.Error, "WindowStatus.mGetXmlElement Version error.");
                     throw new Lorrabex.Tools.XMLToolsAdv.XmlDataVersionException("WindowStatus : バージョンが異なります");
                 }
             } catch (Exception e) {
-                Debug.mWriteComment(Debug.enSpace.enLocal, "WindowStatus.mSetFromXmlElement XML Error. ->" + e.Message);
+                Debug.mWriteComment(Debug.enSpace.Error, "WindowStatus.mSetFromXmlElement XML Error. ->" + e.Message);
                 throw;
             }
 

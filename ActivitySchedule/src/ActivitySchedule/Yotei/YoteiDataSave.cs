@@ -73,7 +73,7 @@ namespace ActivitySchedule.Yotei
 		{
 			if (iydtDataTarget == null)
 			{
-				Debug.mWriteComment(Debug.enSpace.This, "YoteiDataSaveManager.mSaveYoteiData iydtDataTarget is null.");
+				Debug.mWriteComment(Debug.enSpace.Error, "YoteiDataSaveManager.mSaveYoteiData iydtDataTarget is null.");
 				return 128;
 			}
 
@@ -83,7 +83,7 @@ namespace ActivitySchedule.Yotei
 		{
 			if (iydtDataTarget == null)
 			{
-				Debug.mWriteComment(Debug.enSpace.This, "YoteiDataSaveManager.mLoadYoteiData iydtDataTarget is null.");
+				Debug.mWriteComment(Debug.enSpace.Error, "YoteiDataSaveManager.mLoadYoteiData iydtDataTarget is null.");
 				return 128;
 			}
 			YoteiData _ydNo = new YoteiData();
@@ -122,7 +122,7 @@ namespace ActivitySchedule.Yotei
 		{
 			if (strmFile == null)
 			{
-				Debug.mWriteComment(Debug.enSpace.This, "YoteiDataTargetFromCsvFile._mLoadCsvFile strmFile is null.");
+				Debug.mWriteComment(Debug.enSpace.Error, "YoteiDataTargetFromCsvFile._mLoadCsvFile strmFile is null.");
 				return 128;
 			}
 			Encoding _encUtf8 = Encoding.GetEncoding("utf-8");
@@ -181,7 +181,7 @@ namespace ActivitySchedule.Yotei
 		{
 			if (strmFile == null)
 			{
-				Debug.mWriteComment(Debug.enSpace.This, "YoteiDataTargetFromCsvFile._mSaveCsvFile strmFile is null.");
+				Debug.mWriteComment(Debug.enSpace.Error, "YoteiDataTargetFromCsvFile._mSaveCsvFile strmFile is null.");
 				return 128;
 			}
 
@@ -282,13 +282,13 @@ namespace ActivitySchedule.Yotei
 		{
 			if (OutYotei != null)
 			{
-				Debug.mWriteComment(Debug.enSpace.This, "YoteiDataTargetFromCsvFile._mLoadAndSaveFile OutYotei is not null.");
+				Debug.mWriteComment(Debug.enSpace.Error, "YoteiDataTargetFromCsvFile._mLoadAndSaveFile OutYotei is not null.");
 				return 128;
 			}
 			string _strPath = strCsvFilePath;
 			if (string.IsNullOrEmpty(_strPath))
 			{
-				Debug.mWriteComment(Debug.enSpace.This, "YoteiDataTargetFromCsvFile._mLoadAndSaveFile strPath is empty.");
+				Debug.mWriteComment(Debug.enSpace.Error, "YoteiDataTargetFromCsvFile._mLoadAndSaveFile strPath is empty.");
 				return 128;
 			}
 			if (MP.mGetIsFileExists(_strPath) == false)
@@ -411,7 +411,7 @@ namespace ActivitySchedule.Yotei
 			string _strDir = FilePath.mGetDirectoryPathFromFilePath(_strPath);
 			if (_strDir == "")
 			{
-				Debug.mWriteComment(Debug.enSpace.This, "YoteiDataTargetFromCsvFile.mGetAndSetData strCsvFilePath error.");
+				Debug.mWriteComment(Debug.enSpace.Error, "YoteiDataTargetFromCsvFile.mGetAndSetData strCsvFilePath error.");
 				return 128;
 			}
 			if (FileControl.mGetIsDirectoryExists(_strDir) == false)

@@ -224,7 +224,7 @@ namespace ActivitySchedule.Yotei
             clControl = new ExtClientControl();
             if (clControl.mPrepare(LogOut, iFILE_DATA_MEDIA_MAX_SIZE, iFILE_DATA_MESSAGE_CHAR_MAX_COUNT, iFILE_DATA_MESSAGE_NUM_MAX_COUNT) != 0)
             {
-                Debug.mWriteComment(Debug.enSpace.SpaceError, @"YoteiDataTargetFromServer._mDataReceiveLoop clControl.mPrepare error.");
+                Debug.mWriteComment(Debug.enSpace.Error, @"YoteiDataTargetFromServer._mDataReceiveLoop clControl.mPrepare error.");
                 csState = CommunicationState.CannotConnect;
                 return 0;
             }
@@ -233,7 +233,7 @@ namespace ActivitySchedule.Yotei
 
             if (clControl.mStartConnect(strExtServer, strEncodedSourceName, wciCredentialInfo) != 0)
             {
-                Debug.mWriteComment(Debug.enSpace.SpaceError, @"YoteiDataTargetFromServer._mExe_StartConnect Client Control mStartConnect failed.");
+                Debug.mWriteComment(Debug.enSpace.Error, @"YoteiDataTargetFromServer._mExe_StartConnect Client Control mStartConnect failed.");
                 csState = CommunicationState.CannotConnect;
                 bIsBusy = true;
                 return 0;
@@ -270,13 +270,13 @@ namespace ActivitySchedule.Yotei
             }
             if (iGetStatus == iCOMM_STATUS_VERSION_MISMATCHED)
             {
-                Debug.mWriteComment(Debug.enSpace.SpaceInformation, @"YoteiDataTargetFromServer._mExe_StartConnect Server is not supported version.");
+                Debug.mWriteComment(Debug.enSpace.Debug, @"YoteiDataTargetFromServer._mExe_StartConnect Server is not supported version.");
                 _mOutputLog(LogingSpace.enLocalError, @"通信できませんでした（サーバーがこのバージョンに対応していません）");
                 csState = CommunicationState.CannotConnect;
                 return 0;
             }
 
-            Debug.mWriteComment(Debug.enSpace.SpaceInformation, @"YoteiDataTargetFromServer._mExe_StartConnect clControl.mGetConnectionStatus failed.");
+            Debug.mWriteComment(Debug.enSpace.Debug, @"YoteiDataTargetFromServer._mExe_StartConnect clControl.mGetConnectionStatus failed.");
             _mOutputLog(LogingSpace.enLocalError, @"通信できませんでした（通信開始エラー）");
             csState = CommunicationState.CannotConnect;
 
@@ -290,7 +290,7 @@ namespace ActivitySchedule.Yotei
             string[] strarrMediaName = null;
             if (clControl.mGetMediaParams(ref strarrMediaName) != 0)
             {
-                Debug.mWriteComment(Debug.enSpace.SpaceError, @"YoteiDataTargetFromServer._mExe_GetMediaParameter clControl.mGetMediaParams failed.");
+                Debug.mWriteComment(Debug.enSpace.Error, @"YoteiDataTargetFromServer._mExe_GetMediaParameter clControl.mGetMediaParams failed.");
                 _mOutputLog(LogingSpace.enLocalError, @"通信できませんでした（メディアパラメータの取得失敗）");
                 csState = CommunicationState.CannotConnect;
                 return 0;
@@ -318,7 +318,7 @@ namespace ActivitySchedule.Yotei
             }
             if (bIsMediaNameError)
             {
-                Debug.mWriteComment(Debug.enSpace.SpaceError, @"YoteiDataTargetFromServer._mExe_GetMediaParameter Media name error.");
+                Debug.mWriteComment(Debug.enSpace.Error, @"YoteiDataTargetFromServer._mExe_GetMediaParameter Media name error.");
                 _mOutputLog(LogingSpace.enLocalError, @"通信できませんでした（対応していないメディアの受信を要求されました）");
                 csState = CommunicationState.CannotConnect;
                 return 0;
@@ -450,7 +450,7 @@ namespace ActivitySchedule.Yotei
                 tdrParam.mSortDataFields();
                 TextDataRecordTools.mGetCSVTextFromTextDataRecord(tdrParam, 2, 9, ref strSendMessage);
 
-                Debug.mWriteComment(Debug.enSpace.SpaceInformation, @"CLIENT SEND MESSAGE : " + strSendMessage);
+                Debug.mWriteComment(Debug.enSpace.Debug, @"CLIENT SEND MESSAGE : " + strSendMessage);
 
                 SendYoteiData = null;
             }
@@ -469,7 +469,7 @@ namespace ActivitySchedule.Yotei
             long qwReceivedCount = MData.mGetReceiveCount();
             byte[] MediaDataHdr = MData.mGetMediaDataHdr();
 
-            Debug.mWriteComment(Debug.enSpace.SpaceInformation,
+            Debug.mWriteComment(Debug.enSpace.Debug,
                 @"YoteiDataTargetFromServer Media Data : Name: [" + strMediaName + "] Time: [" + qwTimestamp.ToString() +
                 "]\n        Size: [" + iDataSize.ToString() + "] Receive: [" + qwReceivedCount.ToString() + "]");
 
@@ -484,11 +484,11 @@ namespace ActivitySchedule.Yotei
             {
                 if (iSubRet == 4)
                 {
-                    Debug.mWriteComment(Debug.enSpace.SpaceError, @"YoteiDataTargetFromServer._mSubSub_CreateReceivedData Received file data size is over.");
+                    Debug.mWriteComment(Debug.enSpace.Error, @"YoteiDataTargetFromServer._mSubSub_CreateReceivedData Received file data size is over.");
                     _mOutputLog(LogingSpace.enLocalError, @"通信できませんでした（ファイルサイズが大きすぎます）");
                     return 1;
                 }
-                Debug.mWriteComment(Debug.enSpace.SpaceError, @"YoteiDataTargetFromServer._mSubSub_CreateReceivedData fdAssembler.mSetMediaData failed.");
+                Debug.mWriteComment(Debug.enSpace.Error, @"YoteiDataTargetFromServer._mSubSub_CreateReceivedData fdAssembler.mSetMediaData failed.");
                 _mOutputLog(LogingSpace.enLocalError, @"通信できませんでした（ファイルの組み立てに失敗）");
                 return 1;
             }
@@ -504,7 +504,7 @@ namespace ActivitySchedule.Yotei
                     //  正常処理）　ファイルの受信が終わっていない
                     return 2;
                 }
-                Debug.mWriteComment(Debug.enSpace.SpaceError, @"YoteiDataTargetFromServer._mSubSub_CreateReceivedData fdAssembler.mGetLockedFileData failed.");
+                Debug.mWriteComment(Debug.enSpace.Error, @"YoteiDataTargetFromServer._mSubSub_CreateReceivedData fdAssembler.mGetLockedFileData failed.");
                 _mOutputLog(LogingSpace.enLocalError, @"通信できませんでした（ファイルの組み立てに失敗[2]）");
                 return 1;
             }
@@ -557,7 +557,7 @@ namespace ActivitySchedule.Yotei
                     string strCSVData = streamRead.ReadToEnd();
                     streamRead.Dispose();
 
-                    Debug.mWriteComment(Debug.enSpace.SpaceInformation, @"CLIENT RECEIVED MEDIA : " + strCSVData);
+                    Debug.mWriteComment(Debug.enSpace.Debug, @"CLIENT RECEIVED MEDIA : " + strCSVData);
 
                     TextDataRecords ydrReceiveData = new TextDataRecords();
                     TextDataRecordTools.mGetTextDataRecordFromCSVText2(strCSVData, ydrReceiveData);
@@ -611,7 +611,7 @@ namespace ActivitySchedule.Yotei
             }
             catch (Exception ex)
             {
-                Debug.mWriteComment(Debug.enSpace.SpaceError, @"YoteiDataTargetFromServer._mSubSub_CreateReceivedData create image failed. -> " + ex.Message);
+                Debug.mWriteComment(Debug.enSpace.Error, @"YoteiDataTargetFromServer._mSubSub_CreateReceivedData create image failed. -> " + ex.Message);
                 _mOutputLog(LogingSpace.enLocalError, @"通信できませんでした（予定データの生成に失敗）");
                 ydReceiveYoteiData_Creating = null;
                 return 1;
@@ -665,7 +665,7 @@ namespace ActivitySchedule.Yotei
                 else
                 {
                     //  有りえない
-                    Debug.mWriteComment(Debug.enSpace.SpaceFatal, @"YoteiDataTargetFromServer._mSub_Exe_Playing_ProcessMediaData fatal error.");
+                    Debug.mWriteComment(Debug.enSpace.Error, @"YoteiDataTargetFromServer._mSub_Exe_Playing_ProcessMediaData fatal error.");
                     return 128;
                 }
             }
@@ -727,7 +727,7 @@ namespace ActivitySchedule.Yotei
                 iSubRet = clControl.mSetMessageData(ExtCommunicationMessage.I_COMMUNICATION_DATA, strSendMessage);
                 if (iSubRet != 0)
                 {
-                    Debug.mWriteComment(Debug.enSpace.SpaceError, @"YoteiDataTargetFromServer._mExe_Playing message send error.");
+                    Debug.mWriteComment(Debug.enSpace.Error, @"YoteiDataTargetFromServer._mExe_Playing message send error.");
                     _mOutputLog(LogingSpace.enLocalError, @"通信できませんでした（メッセージデータの送信失敗）");
                     csState = CommunicationState.CannotConnect;
                     return 0;
@@ -740,7 +740,7 @@ namespace ActivitySchedule.Yotei
             if (!(iSubRet == 0 || iSubRet == 1))
             {
                 //  通信切断
-                Debug.mWriteComment(Debug.enSpace.SpaceError, @"YoteiDataTargetFromServer._mExe_Playing Media name error.");
+                Debug.mWriteComment(Debug.enSpace.Error, @"YoteiDataTargetFromServer._mExe_Playing Media name error.");
                 _mOutputLog(LogingSpace.enLocalError, @"通信できませんでした（メディアデータの取得失敗）");
                 csState = CommunicationState.CannotConnect;
                 return 0;
@@ -787,7 +787,7 @@ namespace ActivitySchedule.Yotei
             if (swTimeoutTimer.mGetTime() > iTIMEOUT_WAIT_CONNECTION_END)
             {
                 //  サーバーが切れなくなるリスクもあるためタイムアウト終了を行う
-                Debug.mWriteComment(Debug.enSpace.SpaceError, @"YoteiDataTargetFromServer._mExe_WaitConnectionEnd Timeout.");
+                Debug.mWriteComment(Debug.enSpace.Error, @"YoteiDataTargetFromServer._mExe_WaitConnectionEnd Timeout.");
                 csState = CommunicationState.EndConnect;
                 return 0;
             }
@@ -804,7 +804,7 @@ namespace ActivitySchedule.Yotei
                 return 0;
             }
 
-            Debug.mWriteComment(Debug.enSpace.SpaceError, @"YoteiDataTargetFromServer._mExe_WaitConnectionEnd clControl.mGetConnectionStatus failed.");
+            Debug.mWriteComment(Debug.enSpace.Error, @"YoteiDataTargetFromServer._mExe_WaitConnectionEnd clControl.mGetConnectionStatus failed.");
             csState = CommunicationState.EndConnect;
 
             return 0;
@@ -921,7 +921,7 @@ namespace ActivitySchedule.Yotei
                     return 1;
 
                 default:
-                    Debug.mWriteComment(Debug.enSpace.SpaceFatal, "ExtFileImageGetterForMovie._mDataReceiveProcess fatal error.");
+                    Debug.mWriteComment(Debug.enSpace.Error, "ExtFileImageGetterForMovie._mDataReceiveProcess fatal error.");
                     break;
             }
             return 0;
@@ -1211,7 +1211,7 @@ namespace ActivitySchedule.Yotei
         {
             if (InSendYotei == null)
             {
-                Debug.mWriteComment(Debug.enSpace.SpaceFatal, @"YoteiDataTargetFromServer.mGetAndSetData directory dir not found.");
+                Debug.mWriteComment(Debug.enSpace.Error, @"YoteiDataTargetFromServer.mGetAndSetData directory dir not found.");
                 return 128;
             }
 

@@ -10,31 +10,15 @@ namespace ExtServerLib.Tools
             ERR = 1,
             WARN = 2,
             COMM = 3,
-            // ExtMediaServerLibの出力区分
+            // コンソールへ出力する区分
             Error,
-            Line,
+            Warning,
+            Debug,
             Detail,
-            iExtMediaMediaServerLib,
-            // アプリケーションの出力区分
             Settings,
             File,
-            child,
-            parent,
-            SpaceError,
-            SpaceInformation,
-            SpaceFatal,
-            This,
-            Warning,
-            enLocal,
             App,
-            Debug,
-            Caution,
-            Minor,
-            NonFatal,
             ActivityScheduleServer,
-            e_Extra,
-            e_Information,
-            e_ResultNG,
         }
 
         public static void mWriteComment(enSpace WriteSpace ,string str)

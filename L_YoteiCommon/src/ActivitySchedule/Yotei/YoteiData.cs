@@ -188,7 +188,7 @@ namespace ActivitySchedule.Yotei
                 XMLWrite.mAddAttribute(DocHdr, wxe, XmlId.jikoku, strJikoku);
                 XMLWrite.mAddAttribute(DocHdr, wxe, XmlId.bikou, strBikou);
             } catch (Exception e) {
-                Debug.mWriteComment(Debug.enSpace.enLocal , "ActivitySchedule.Yotei.mGetXmlElement Error -> " + e.Message);
+                Debug.mWriteComment(Debug.enSpace.Error, "ActivitySchedule.Yotei.mGetXmlElement Error -> " + e.Message);
                 throw;
             }
 
@@ -224,13 +224,13 @@ namespace ActivitySchedule.Yotei
                         }
                     }
                 } else {
-                    Debug.mWriteComment(Debug.enSpace.enLocal, "ActivitySchedule.Yotei.mGetXmlElement Version error.");
+                    Debug.mWriteComment(Debug.enSpace.Error, "ActivitySchedule.Yotei.mGetXmlElement Version error.");
                     throw new Lorrabex.Tools.XMLToolsAdv.XmlDataVersionException("ActivitySchedule.Yotei : バージョンが異なります");
                 }
 
 
             } catch (Exception e) {
-                Debug.mWriteComment(Debug.enSpace.enLocal, "ActivitySchedule.Yotei.mSetFromXmlElement XML Error. ->" + e.Message);
+                Debug.mWriteComment(Debug.enSpace.Error, "ActivitySchedule.Yotei.mSetFromXmlElement XML Error. ->" + e.Message);
                 throw;
             }
 
