@@ -159,7 +159,7 @@ namespace ActivityScheduleServer
 			if (yfcInControl == null)
 			{
 				ExtServerLib.Tools.Debug.mWriteComment(ExtServerLib.Tools.Debug.enSpace.ActivityScheduleServer, "W_Settings.mPrepare yfcInControl is null.");
-				return (int)ExtLib.enErrorCode.enECParameterError;
+				return Resources.RETURN_ARGUMENT_ERROR;
 			}
 			// 管理者さんを記憶
 			this.yfcControl = yfcInControl;
@@ -174,7 +174,7 @@ namespace ActivityScheduleServer
 			if (Params == null)
 			{
 				ExtServerLib.Tools.Debug.mWriteComment(ExtServerLib.Tools.Debug.enSpace.ActivityScheduleServer, "W_Settings.mSetSettingParam Params is null.");
-				return (int)ExtLib.enErrorCode.enECParameterError;
+				return Resources.RETURN_ARGUMENT_ERROR;
 			}
 			// レルム名を記憶（新規にユーザーを追加するときに使う）
 			this.strRealm = strInRealm;
@@ -294,7 +294,7 @@ namespace ActivityScheduleServer
 			if (OutParams == null)
 			{
 				ExtServerLib.Tools.Debug.mWriteComment(ExtServerLib.Tools.Debug.enSpace.ActivityScheduleServer, "W_Settings.mGetNewSettingParam OutParams is null.");
-				return (int)ExtLib.enErrorCode.enECParameterError;
+				return Resources.RETURN_ARGUMENT_ERROR;
 			}
 
 			// 起動オプション

@@ -234,17 +234,17 @@ namespace ActivityScheduleServer
             if (inSourceNames == null)
             {
                 Debug.mWriteComment(enSpace.Warning, "YoteiDataExtMediaServerControl.mPrepare inSourceNames is null.");
-                return 128;
+                return Resources.RETURN_ARGUMENT_ERROR;
             }
             if (outConnectionPoolHdrs != null)
             {
                 Debug.mWriteComment(enSpace.Warning, "YoteiDataExtMediaServerControl.mPrepare outConnectionPoolHdrs is not null.");
-                return 128;
+                return Resources.RETURN_ARGUMENT_ERROR;
             }
             if (extWaitingPool != null)
             {
                 Debug.mWriteComment(enSpace.Warning, "YoteiDataExtMediaServerControl.mPrepare already prepared.");
-                return 128;
+                return Resources.RETURN_ARGUMENT_ERROR;
             }
 
 
@@ -376,7 +376,7 @@ namespace ActivityScheduleServer
 
                     if (extConnectionPools[iId].AddConnection(confirmed) != true)
                     {
-                        mOutputLog(LogingSpace.ERR, "接続最大数（" + 1.ToString() + "）を超えているため接続に失敗しました。[B1]");
+                        mOutputLog(LogingSpace.ERR, "接続最大数（" + iMAX_CONNECTION_IN_POOL.ToString() + "）を超えているため接続に失敗しました。[B1]");
                         return 1;
                     }
                 }

@@ -26,12 +26,3 @@ namespace ActivityScheduleServer
         NetworkMode,
     }
 }
-
-namespace ActivityScheduleServer.ExtLib
-{
-    // エラーコード
-    enum enErrorCode
-    {
-        enECParameterError = 128,   // 引数エラー
-    }
-}
