@@ -159,8 +159,8 @@ namespace ActivityScheduleServer
             }
 
             YoteiData ydYoteiData = new YoteiData();
-            Boolean bSetData = false;
-            Boolean bOUTIsReadOnly = false;
+            Boolean bDataError = false;
+            Boolean bIsReadOnly = false;
             String strSendDataNo = "";
             String strAuthUserName = "";
 
@@ -177,7 +177,7 @@ namespace ActivityScheduleServer
                 {
                     Debug.mWriteComment(Debug.enSpace.Error,
                                         "YoteiDataControl._mCreateReceivedYoteiData TryParse Error. (1)");
-                    bSetData = true;
+                    bDataError = true;
                 }
                 else
                 {
@@ -187,7 +187,7 @@ namespace ActivityScheduleServer
                                             "YoteiDataControl._mCreateReceivedYoteiData Index Error. "
                                             + iInNo.ToString() + " != "
                                             + this.iIndex.ToString());
-                        bSetData = true;
+                        bDataError = true;
                     }
                     else
                     {
@@ -204,7 +204,7 @@ namespace ActivityScheduleServer
 
             #region 行２
 
-            if (bSetData == false)
+            if (bDataError == false)
             {
                 ydYoteiData.mSetNamae(tdrsRecords.mGetDataNode(1, 2));
                 if (tdrsRecords.mGetDataNode(1, 3).ToUpperInvariant() == "SHOW")
@@ -228,27 +228,27 @@ namespace ActivityScheduleServer
 
             #region 行３
 
-            if (bSetData == false)
+            if (bDataError == false)
             {
                 String strAuthButton = tdrsRecords.mGetDataNode(1, 7).ToUpperInvariant();
                 if (strAuthButton == "READONLY")
                 {
-                    bOUTIsReadOnly = true;
+                    bIsReadOnly = true;
                 }
                 else if (strAuthButton == "SET")
                 {
-                    bOUTIsReadOnly = false;
+                    bIsReadOnly = false;
                 }
                 else
                 {
-                    bSetData = true;
+                    bDataError = true;
                 }
             }
-            if (bSetData == false)
+            if (bDataError == false)
             {
                 strSendDataNo = tdrsRecords.mGetDataNode(1, 8);
             }
-            if (bSetData == false)
+            if (bDataError == false)
             {
                 strAuthUserName = tdrsRecords.mGetDataNode(1, 9);
             }
@@ -257,7 +257,7 @@ namespace ActivityScheduleServer
 
             /** 行３ の終了 **/
 
-            if (bSetData == true)
+            if (bDataError == true)
             {
                 Debug.mWriteComment(Debug.enSpace.Error,
                                     "YoteiDataControl._mCreateReceivedYoteiData Operation failed.");
@@ -266,7 +266,7 @@ namespace ActivityScheduleServer
             }
 
             ydOutYoteiData = ydYoteiData;
-            bOutIsReadOnly = bOUTIsReadOnly;
+            bOutIsReadOnly = bIsReadOnly;
             strOutSendDataNo = strSendDataNo;
             strOutAuthUsername = strAuthUserName;
 
@@ -299,8 +299,6 @@ namespace ActivityScheduleServer
                 return Resources.RETURN_ARGUMENT_ERROR;
             }
 
-            YoteiData ydYoteiData = ydInYoteiData;
-
             TextDataRecords tdrsRecords = new TextDataRecords();
             
             /** 行１ **/
@@ -310,7 +308,7 @@ namespace ActivityScheduleServer
 
             TextDataNode tdnNode = new TextDataNode();
             tdnNode.iIndex = 1;
-            tdnNode.strTextData = ydYoteiData.mGetNo().ToString();
+            tdnNode.strTextData = ydInYoteiData.mGetNo().ToString();
             tdfsLine.mAddDataNode(tdnNode);
 
             /** 行１ の終了 **/
@@ -322,7 +320,7 @@ namespace ActivityScheduleServer
 
             TextDataNode tdnNode21 = new TextDataNode();
             tdnNode21.iIndex = 1;
-            tdnNode21.strTextData = ydYoteiData.mGetNamae();
+            tdnNode21.strTextData = ydInYoteiData.mGetNamae();
             tdfsLine2.mAddDataNode(tdnNode21);
 
             TextDataFields tdfsLine3 = new TextDataFields();
@@ -331,7 +329,7 @@ namespace ActivityScheduleServer
             String strNamaePlate1 = "HIDE";
             String strNamaePlate2 = "HIDE";
 
-            if (ydYoteiData.mGetNamaePlateSide() == NamaePlateSide.SideA)
+            if (ydInYoteiData.mGetNamaePlateSide() == NamaePlateSide.SideA)
             {
                 strNamaePlate1 = "SHOW";
             }
@@ -355,7 +353,7 @@ namespace ActivityScheduleServer
 
             TextDataNode tdnNode41 = new TextDataNode();
             tdnNode41.iIndex = 1;
-            tdnNode41.strTextData = ydYoteiData.mGetYotei();
+            tdnNode41.strTextData = ydInYoteiData.mGetYotei();
             tdfsLine4.mAddDataNode(tdnNode41);
 
             TextDataFields tdfsLine5 = new TextDataFields();
@@ -363,7 +361,7 @@ namespace ActivityScheduleServer
 
             TextDataNode tdnNode51 = new TextDataNode();
             tdnNode51.iIndex = 1;
-            tdnNode51.strTextData = ydYoteiData.mGetJikoku();
+            tdnNode51.strTextData = ydInYoteiData.mGetJikoku();
             tdfsLine5.mAddDataNode(tdnNode51);
 
             TextDataFields tdfsLine6 = new TextDataFields();
@@ -371,7 +369,7 @@ namespace ActivityScheduleServer
 
             TextDataNode tdnNode61 = new TextDataNode();
             tdnNode61.iIndex = 1;
-            tdnNode61.strTextData = ydYoteiData.mGetBikou();
+            tdnNode61.strTextData = ydInYoteiData.mGetBikou();
             tdfsLine6.mAddDataNode(tdnNode61);
 
             /** 行２ の終了 **/
@@ -439,9 +437,7 @@ namespace ActivityScheduleServer
             Debug.mWriteComment(Debug.enSpace.Debug,
                                     "SERVER SEND MEDIA : " + strMediaText);
 
-            Byte[] bData = null;
-            
-            bData = enc.GetBytes(strMediaText);
+            Byte[] bData = enc.GetBytes(strMediaText);
 
             MemoryStream msMemory = null;
 

@@ -97,37 +97,37 @@ namespace ActivityScheduleServer
 				strOutErrorMessage = "予定データCSVファイルの読み込みに失敗-> CSVデータの構成に失敗";
 				return null;
 			}
-			bool bFlag = false;
-			YoteiData[] yotei_retData = new YoteiData[iYoteiDataNum];
+			bool bDataError = false;
+			YoteiData[] ydRetYoteiDataList = new YoteiData[iYoteiDataNum];
 			for (int i = 0; i < iYoteiDataNum; i++)
 			{
-				yotei_retData[i] = new YoteiData();
-				int iNo2 = -1;
-				string strNo2 = tdrRecords.mGetDataNode(1, i+1);
-				if (strNo2 != "")
+				ydRetYoteiDataList[i] = new YoteiData();
+				int iNo = -1;
+				string strNo = tdrRecords.mGetDataNode(1, i+1);
+				if (strNo != "")
 				{
-					if (!Int32.TryParse(strNo2, out iNo2))
+					if (!Int32.TryParse(strNo, out iNo))
 					{
 						Debug.mWriteComment(Debug.enSpace.App, "YoteiFileControl._mCsvToYoteiDataList TryParse Error.");
-						bFlag = true;
+						bDataError = true;
 						break;
 					}
 				}
-				yotei_retData[i].mSetNo(iNo2);
-				yotei_retData[i].mSetNamae(tdrRecords.mGetDataNode(2, i+1));
+				ydRetYoteiDataList[i].mSetNo(iNo);
+				ydRetYoteiDataList[i].mSetNamae(tdrRecords.mGetDataNode(2, i+1));
 				if (tdrRecords.mGetDataNode(3, i+1).ToUpperInvariant() == "SHOW")
 				{
-					yotei_retData[i].mSetNamaePlateSide(NamaePlateSide.SideA);
+					ydRetYoteiDataList[i].mSetNamaePlateSide(NamaePlateSide.SideA);
 				}
 				else
 				{
-					yotei_retData[i].mSetNamaePlateSide(NamaePlateSide.SideB);
+					ydRetYoteiDataList[i].mSetNamaePlateSide(NamaePlateSide.SideB);
 				}
-				yotei_retData[i].mSetYotei(tdrRecords.mGetDataNode(5, i+1));
-				yotei_retData[i].mSetJikoku(tdrRecords.mGetDataNode(6, i+1));
-				yotei_retData[i].mSetBikou(tdrRecords.mGetDataNode(7, i+1));
+				ydRetYoteiDataList[i].mSetYotei(tdrRecords.mGetDataNode(5, i+1));
+				ydRetYoteiDataList[i].mSetJikoku(tdrRecords.mGetDataNode(6, i+1));
+				ydRetYoteiDataList[i].mSetBikou(tdrRecords.mGetDataNode(7, i+1));
 			}
-			if (bFlag)
+			if (bDataError)
 			{
 				Debug.mWriteComment(Debug.enSpace.App, "YoteiFileControl._mCsvToYoteiDataList Create Data failure.");
 				strOutErrorMessage = "予定データCSVファイルの読み込みに失敗-> CSVデータの内容が不正です";
@@ -135,7 +135,7 @@ namespace ActivityScheduleServer
 			}
 			else
 			{
-				return yotei_retData;
+				return ydRetYoteiDataList;
 			}
 		}
 
@@ -360,26 +360,25 @@ namespace ActivityScheduleServer
 			if (fsOut != null)
 			{
 				Debug.mWriteComment(Debug.enSpace.Warning, "YoteiFileControl._mOpenFile fsOut is not null.");
-				return 128;
+				return Resources.RETURN_ARGUMENT_ERROR;
 			}
 
 			//
-			string strDataFilePath2 = strDataFilePath;
-			if (!FilePath.mGetIsRootedPath(strDataFilePath2))
+			if (!FilePath.mGetIsRootedPath(strDataFilePath))
 			{
 				Debug.mWriteComment(Debug.enSpace.App, "YoteiFileControl._mOpenFile strInToteiCsvFile is not path.");
 				return 1;
 			}
 
 			FileStream fsNew = null;
-			if (!MP.mGetIsFileExists(strDataFilePath2))
+			if (!MP.mGetIsFileExists(strDataFilePath))
 			{
 				if (bCreateFileWhenNotExist)
 				{
 					//指定されたパスにファイルがない場合は作る
 					try
 					{
-						fsNew = new FileStream(strDataFilePath2,
+						fsNew = new FileStream(strDataFilePath,
 												FileMode.OpenOrCreate,
 												FileAccess.ReadWrite, FileShare.None);
 					}
@@ -399,7 +398,7 @@ namespace ActivityScheduleServer
 			{
 				try
 				{
-					fsNew = new FileStream(strDataFilePath2, FileMode.Open, FileAccess.ReadWrite,
+					fsNew = new FileStream(strDataFilePath, FileMode.Open, FileAccess.ReadWrite,
 											FileShare.None);
 				}
 				catch (Exception e)
@@ -553,12 +552,12 @@ namespace ActivityScheduleServer
 			if (iInYoteiNum <= 0)
 			{
 				Debug.mWriteComment(Debug.enSpace.Warning, "YoteiFileControl.mPrepare iYoteiNum is error.");
-				return 128;
+				return Resources.RETURN_ARGUMENT_ERROR;
 			}
 			if (InLog == null)
 			{
 				Debug.mWriteComment(Debug.enSpace.App, "YoteiFileControl.mPrepare InLog is null.");
-				return 128;
+				return Resources.RETURN_ARGUMENT_ERROR;
 			}
 			//
 			ydYoteiDataList = null;
@@ -676,11 +675,11 @@ namespace ActivityScheduleServer
 		{
 			if (!bInitialized)
 			{
-				return 1;
+				return Resources.RETURN_ACTIVITYSCHEDULE_FILE_NOT_PREPARED;
 			}
 			if (bDataSaveFailed)
 			{
-				return 2;
+				return Resources.RETURN_ACTIVITYSCHEDULE_FILE_SAVE_ERROR;
 			}
 			return 0;
 		}
