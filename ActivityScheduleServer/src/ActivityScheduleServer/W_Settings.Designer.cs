@@ -9,7 +9,7 @@ namespace ActivityScheduleServer
 			this.tabSettings = new System.Windows.Forms.TabControl();
 			this.tabpEnvironment = new System.Windows.Forms.TabPage();
 			this.btOpenDatabaseFolder = new System.Windows.Forms.Button();
-			this.btbtResetYoteiDatabase = new System.Windows.Forms.Button();
+			this.btResetYoteiDatabase = new System.Windows.Forms.Button();
 			this.lbCsvSavePathMessage = new System.Windows.Forms.Label();
 			this.btSetCsvFilePath = new System.Windows.Forms.Button();
 			this.lbLabelPath = new System.Windows.Forms.Label();
@@ -59,7 +59,7 @@ namespace ActivityScheduleServer
 			// tabpEnvironment
 			// 
 			this.tabpEnvironment.Controls.Add(this.btOpenDatabaseFolder);
-			this.tabpEnvironment.Controls.Add(this.btbtResetYoteiDatabase);
+			this.tabpEnvironment.Controls.Add(this.btResetYoteiDatabase);
 			this.tabpEnvironment.Controls.Add(this.lbCsvSavePathMessage);
 			this.tabpEnvironment.Controls.Add(this.btSetCsvFilePath);
 			this.tabpEnvironment.Controls.Add(this.lbLabelPath);
@@ -85,15 +85,15 @@ namespace ActivityScheduleServer
 			this.btOpenDatabaseFolder.UseVisualStyleBackColor = true;
 			this.btOpenDatabaseFolder.Click += new System.EventHandler(this.btOpenDatabaseFolder_Click);
 			// 
-			// btbtResetYoteiDatabase
+			// btResetYoteiDatabase
 			// 
-			this.btbtResetYoteiDatabase.Location = new System.Drawing.Point(135, 181);
-			this.btbtResetYoteiDatabase.Name = "btbtResetYoteiDatabase";
-			this.btbtResetYoteiDatabase.Size = new System.Drawing.Size(184, 23);
-			this.btbtResetYoteiDatabase.TabIndex = 11;
-			this.btbtResetYoteiDatabase.Text = "予定データベースのリセット(&R)";
-			this.btbtResetYoteiDatabase.UseVisualStyleBackColor = true;
-			this.btbtResetYoteiDatabase.Click += new System.EventHandler(this.btbtResetYoteiDatabase_Click);
+			this.btResetYoteiDatabase.Location = new System.Drawing.Point(135, 181);
+			this.btResetYoteiDatabase.Name = "btResetYoteiDatabase";
+			this.btResetYoteiDatabase.Size = new System.Drawing.Size(184, 23);
+			this.btResetYoteiDatabase.TabIndex = 11;
+			this.btResetYoteiDatabase.Text = "予定データベースのリセット(&R)";
+			this.btResetYoteiDatabase.UseVisualStyleBackColor = true;
+			this.btResetYoteiDatabase.Click += new System.EventHandler(this.btResetYoteiDatabase_Click);
 			// 
 			// lbCsvSavePathMessage
 			// 
@@ -435,6 +435,6 @@ namespace ActivityScheduleServer
 		private System.Windows.Forms.CheckBox cbShowRun;
 		private System.Windows.Forms.Label lbCsvSavePathMessage;
 		private System.Windows.Forms.Button btOpenDatabaseFolder;
-		private System.Windows.Forms.Button btbtResetYoteiDatabase;
+		private System.Windows.Forms.Button btResetYoteiDatabase;
 	}
 }

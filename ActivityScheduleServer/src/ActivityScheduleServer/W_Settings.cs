@@ -304,8 +304,7 @@ namespace ActivityScheduleServer
 			OutParams.mSetShowMessageOnStart(this.cbShowRun.Checked);
 
 			// md5ファイル作成状態を取得
-			bool bFlagMD5Hash = this.cbCreateMd5HashFile.Checked;
-			OutParams.mSetCreateMD5HashFile(bFlagMD5Hash);
+			OutParams.mSetCreateMD5HashFile(this.cbCreateMd5HashFile.Checked);
 
 			// CSV出力ファイルパス
 			OutParams.mSetCsvPath(this.lbCsvSavePath.Text);
@@ -398,7 +397,7 @@ namespace ActivityScheduleServer
 			sfd.Dispose();
 		}
 		// 予定データベースのリセットボタンを押した時
-		private void btbtResetYoteiDatabase_Click(object sender, EventArgs e)
+		private void btResetYoteiDatabase_Click(object sender, EventArgs e)
 		{
 			if (DialogResult.OK != MessageBox.Show("予定データベースがリセットされます。続行しますか？", "確認", MessageBoxButtons.OKCancel))
 			{
