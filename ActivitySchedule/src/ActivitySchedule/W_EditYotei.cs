@@ -75,16 +75,16 @@ namespace ActivitySchedule
 
             _mShowHideTemplate(true);
 
-            bool bIsYoteiInhelit = false;
-            bool bIsJikokuInhelit = false;
-            bool bIsBikouInhelit = false;
+            bool bAddYotei = false;
+            bool bAddJikoku = false;
+            bool bAddBikou = false;
 
             // テンプレートに追加するデータの種類を問う確認画面を呼び出す
             W_AddTemplate AddTemplate = new W_AddTemplate();
 
             if (AddTemplate.ShowDialog() == DialogResult.OK)
             {
-                AddTemplate.mGetAddType(ref bIsYoteiInhelit, ref bIsJikokuInhelit, ref bIsBikouInhelit);
+                AddTemplate.mGetAddType(ref bAddYotei, ref bAddJikoku, ref bAddBikou);
 
                 AddTemplate.Dispose();
             }
@@ -97,7 +97,7 @@ namespace ActivitySchedule
             // テンプレートに追加する予定データの要素をセットする
             ActivitySchedule.YoteiTemplate.YoteiTemplate ytTemplate = new ActivitySchedule.YoteiTemplate.YoteiTemplate();
 
-            if (bIsYoteiInhelit)
+            if (bAddYotei)
             {
                 ytTemplate.mSetYotei(false, tbYotei.Text);
             }
@@ -106,7 +106,7 @@ namespace ActivitySchedule
                 ytTemplate.mSetYotei(true, "");
             }
 
-            if (bIsJikokuInhelit)
+            if (bAddJikoku)
             {
                 ytTemplate.mSetJikoku(false, tbJikoku.Text);
             }
@@ -115,7 +115,7 @@ namespace ActivitySchedule
                 ytTemplate.mSetJikoku(true, "");
             }
 
-            if (bIsBikouInhelit)
+            if (bAddBikou)
             {
                 ytTemplate.mSetBikou(false, tbBikou.Text);
             }
@@ -785,7 +785,7 @@ namespace ActivitySchedule
                 return;
             }
 
-            string strTip = ((lbx_Item_Template)lbxTemplate.Items[iItemIndex]).ToString();
+            string strTip = lbxTemplate.Items[iItemIndex].ToString();
             _mSetToolTipText(lbxTemplate, strTip);
         }
 
