@@ -37,8 +37,8 @@ namespace ActivitySchedule.Common
 
             // アイコン拡大処理
             //古いものにより,再び画像生成
-            int iibowidth = (int)(PRODUCTICONSIZE * fAutoScaleFactor + 0.5f);
-            if (pbxApplicationIcon.Image != null) pbxApplicationIcon.Image = new Bitmap((Bitmap)pbxApplicationIcon.Image, iibowidth, iibowidth);
+            int iIconWidth = (int)(PRODUCTICONSIZE * fAutoScaleFactor + 0.5f);
+            if (pbxApplicationIcon.Image != null) pbxApplicationIcon.Image = new Bitmap(pbxApplicationIcon.Image, iIconWidth, iIconWidth);
         }
 
         // バージョン情報
@@ -56,8 +56,8 @@ namespace ActivitySchedule.Common
 
             // アイコン
             if (ProductIcon != null) {
-                int iibowidth = (int)(PRODUCTICONSIZE * fAutoScaleFactor + 0.5f); //Iconだと、サイズ指定でビットマップ出来ない?
-                pbxApplicationIcon.Image = new Bitmap(ProductIcon.ToBitmap(), iibowidth, iibowidth);
+                int iIconWidth = (int)(PRODUCTICONSIZE * fAutoScaleFactor + 0.5f); //Iconだと、サイズ指定でビットマップ出来ない?
+                pbxApplicationIcon.Image = new Bitmap(ProductIcon.ToBitmap(), iIconWidth, iIconWidth);
             }
 
             return 0;
