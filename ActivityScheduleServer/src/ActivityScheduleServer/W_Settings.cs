@@ -11,7 +11,7 @@ namespace ActivityScheduleServer
 		// 初期値
 		private int iDEFAULT_SERVER_PORT = 7545;
 		// yfControl
-		private IYoteiFileControl2 yfcControl;
+		private IYoteiFileControl yfcControl;
 		// レルム名
 		private string strRealm;
 		// 更新前CSVファイルパス
@@ -153,7 +153,7 @@ namespace ActivityScheduleServer
 			return 0;
 		}
 		//　設定画面を初期化する
-		public int mPrepare(IYoteiFileControl2 yfcInControl)
+		public int mPrepare(IYoteiFileControl yfcInControl)
 		{
 			// ちゃんとした管理者さんか？
 			if (yfcInControl == null)

@@ -9,7 +9,7 @@ using ActivitySchedule.Yotei;
 
 namespace ActivityScheduleServer
 {
-	internal class YoteiFileControl : IYoteiFileControl, IYoteiFileControl2, IDisposable
+	internal class YoteiFileControl : IYoteiFileControl, IDisposable
 	{
 		///------------------------------------------------------
 		///<summary>保存試行回数</summary>

@@ -9,10 +9,7 @@ namespace ActivityScheduleServer
 
         // ローカル保存モード開始
         int mInitialize_SaveFile(string strInYoteiCsvFile, bool bInCreateMD5File);
-    }
 
-    interface IYoteiFileControl2
-    {
         // DBオープン
         int mLoadYoteiData(string strInYoteiDatabaseCsvFile, string strInYoteiRealtimeCsvFile, bool bInCreateMD5File);
     }
