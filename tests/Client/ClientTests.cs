@@ -22,7 +22,7 @@ namespace Tests.Client
             var settings = new SettingParam();
             settings.mSetSaveTo(saveTo);
             settings.mSetSavingFilePath(csvPath);
-            settings.mStrSavingServerAddtr("127.0.0.1");
+            settings.mSetSavingServerAddr("127.0.0.1");
             settings.mSetSavingServerPort(port);
             settings.mSetDefaultNo(no);
             settings.mSetAuthUsername(user);

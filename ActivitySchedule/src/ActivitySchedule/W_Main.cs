@@ -97,7 +97,7 @@ namespace ActivitySchedule
                     Credential = new WebCredentialInfo(Settings.mGetAuthUsername(), Settings.mGetAuthHash());
                 }
                 SaveManager.mSetDataTarget_Server(strEXT_NAME,
-                    Settings.mGetSavingServetAddr() + ":" + Settings.mGetSavingServerPort().ToString(),
+                    Settings.mGetSavingServerAddr() + ":" + Settings.mGetSavingServerPort().ToString(),
                     Settings.mGetDefaultNo().ToString(), Credential);
             }
             else

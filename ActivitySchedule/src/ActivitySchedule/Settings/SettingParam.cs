@@ -137,12 +137,12 @@ namespace ActivitySchedule.Settings
             return (strSavingFilePath);
         }
 
-        public int mStrSavingServerAddtr(string strInSavingServerAddr)
+        public int mSetSavingServerAddr(string strInSavingServerAddr)
         {
             strSavingServerAddress = strInSavingServerAddr;
             return (0);
         }
-        public string mGetSavingServetAddr()
+        public string mGetSavingServerAddr()
         {
             return (strSavingServerAddress);
         }
