@@ -22,7 +22,7 @@ namespace ActivitySchedule
         
         // クラスメンバ変数
         private bool bSaveLogFile = false;                          // log file save enable
-        private String strLogFileVasePath = "";                     // log care path
+        private String strLogFileBasePath = "";                     // log care path
 
         // Log Box
         private RichTextBox rtbLogTextBox;
@@ -62,7 +62,7 @@ namespace ActivitySchedule
         private String _mGetLogFilePath()
         {
             if (bSaveLogFile == false) return "";
-            if (strLogFileVasePath == "") return "";
+            if (strLogFileBasePath == "") return "";
 
             DateTime tdtNow = DateTime.Now;
 
@@ -71,7 +71,7 @@ namespace ActivitySchedule
             strMonth = tdtNow.Month.ToString("D2"); ;
             strDay = tdtNow.Day.ToString("D2"); ;
 
-            String strOutputFilePath = strLogFileVasePath + "_" + strYear + strMonth + strDay + ".txt";
+            String strOutputFilePath = strLogFileBasePath + "_" + strYear + strMonth + strDay + ".txt";
 
             return strOutputFilePath;
         }
@@ -265,7 +265,7 @@ namespace ActivitySchedule
             }
 
             bSaveLogFile = bWriteToFile;
-            strLogFileVasePath = strInLogFileBasePath;
+            strLogFileBasePath = strInLogFileBasePath;
 
             return 0;
         }

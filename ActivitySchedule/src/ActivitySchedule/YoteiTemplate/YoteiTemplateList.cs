@@ -231,14 +231,14 @@ namespace ActivitySchedule.YoteiTemplate
             ytOldIndTemp.mSetIndex(iIndex);
             IDataNodeNd mgSrcData2 = null;
             dsYoteiTemplateList.mGetDataHdr(ytOldIndTemp, ref mgSrcData2);
-            YoteiTemplate olldCurTemp = new YoteiTemplate((YoteiTemplate)mgSrcData2);
+            YoteiTemplate oldCurTemp = new YoteiTemplate((YoteiTemplate)mgSrcData2);
             dsYoteiTemplateList.mDeleteData(ytOldIndTemp);
 
             oldIndTemp.mSetIndex(iIndex);
-            olldCurTemp.mSetIndex(iNewIndex);
+            oldCurTemp.mSetIndex(iNewIndex);
 
             dsYoteiTemplateList.mAddDataWithSort(oldIndTemp);
-            dsYoteiTemplateList.mAddDataWithSort(olldCurTemp);
+            dsYoteiTemplateList.mAddDataWithSort(oldCurTemp);
             dsYoteiTemplateList.mSortAndOptimizeData(10);
 
             return (0);
@@ -274,14 +274,14 @@ namespace ActivitySchedule.YoteiTemplate
             ytOldIndTemp.mSetIndex(iIndex);
             IDataNodeNd mgSrcData2 = null;
             dsYoteiTemplateList.mGetDataHdr(ytOldIndTemp, ref mgSrcData2);
-            YoteiTemplate olldCurTemp = new YoteiTemplate((YoteiTemplate)mgSrcData2);
+            YoteiTemplate oldCurTemp = new YoteiTemplate((YoteiTemplate)mgSrcData2);
             dsYoteiTemplateList.mDeleteData(ytOldIndTemp);
 
             oldIndTemp.mSetIndex(iIndex);
-            olldCurTemp.mSetIndex(iNewIndex);
+            oldCurTemp.mSetIndex(iNewIndex);
 
             dsYoteiTemplateList.mAddDataWithSort(oldIndTemp);
-            dsYoteiTemplateList.mAddDataWithSort(olldCurTemp);
+            dsYoteiTemplateList.mAddDataWithSort(oldCurTemp);
             dsYoteiTemplateList.mSortAndOptimizeData(10);
 
             return (0);
@@ -347,11 +347,9 @@ namespace ActivitySchedule.YoteiTemplate
 
             xdCurXmlDoc.AppendChild(xeRootElm);
 
-            string strFilePath = strTemplateFilePath;
-
             try
             {
-                xdCurXmlDoc.Save(strFilePath);
+                xdCurXmlDoc.Save(strTemplateFilePath);
             }
             catch (Exception e)
             {
