@@ -39,7 +39,7 @@ namespace ActivityScheduleServer
         // サーバーへの接続に必要な認証パラメータ
         private ExtAuthParameter[] AuthParams;
         // 認証パラメータもしくは認証を、接続時のチェックでバイパスする場合true
-        private bool bBypathAuth;
+        private bool bBypassAuth;
 
         // 動画サーバー
         private ExtFileDataServer extServer;
@@ -76,7 +76,7 @@ namespace ActivityScheduleServer
             strServerIp = "";
             iServerPort = -1;
             AuthParams = null;
-            bBypathAuth = false;
+            bBypassAuth = false;
 
 
             // ポインタ
@@ -276,10 +276,10 @@ namespace ActivityScheduleServer
         // サーバー設定
         public int mSetParam(MediaServerMode msServerMode, string strInServerNetworkIp, int iInServerPort, ExtAuthParameter[] InAuthParams, bool bInBypassAuth)
         {
-            bool bIsNetworkMode = false;
+            bool bIsServerOn = false;
             if (msServerMode != MediaServerMode.Off)
             {
-                bIsNetworkMode = true;
+                bIsServerOn = true;
             }
 
             string strServerIpTmp = "127.0.0.1";
@@ -288,7 +288,7 @@ namespace ActivityScheduleServer
                 strServerIpTmp = strInServerNetworkIp;
             }
 
-            bUseServer = bIsNetworkMode;
+            bUseServer = bIsServerOn;
             strServerIp = strServerIpTmp;
             iServerPort = iInServerPort;
 
@@ -306,10 +306,10 @@ namespace ActivityScheduleServer
                 AuthParams = null;
             }
 
-            bBypathAuth = bInBypassAuth;
+            bBypassAuth = bInBypassAuth;
 
             bool bFailure = false;
-            if (bIsNetworkMode)
+            if (bIsServerOn)
             {
                 _mStopServer();
                 try
@@ -365,7 +365,7 @@ namespace ActivityScheduleServer
                 if (iId != -1)
                 {
                     string[] MediaName = new string[] { strMEDIA_NAME };
-                    if (bBypathAuth)
+                    if (bBypassAuth)
                     {
                         confirmed.SetInitialMediaParameters(MediaName, strRealm, null, true);
                     }
